@@ -1,0 +1,16 @@
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+
+namespace LocalRepositoryService
+{
+    /// <summary>
+    /// Generic contract shared by two services
+    /// </summary>
+    [ServiceContract]
+    public interface IGenericContract
+    {
+        [OperationContract(Action = "*", ReplyAction = "*")]
+        Message ProcessMessage(Message message);
+    }
+}

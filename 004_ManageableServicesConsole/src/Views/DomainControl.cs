@@ -1,0 +1,9 @@
+using System.Windows.Forms;
+using ManageableServicesConsole.UserControls;
+
+namespace ManageableServicesConsole.Views
+{
+    public class DomainControl : DomainUserControl
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows.Forms;
+using Microsoft.ManagementConsole;
+
+namespace ManageableServicesConsole.Views
+{
+    public class RulesUserControl : ManageableServicesConsole.UserControls.XmlNotepadPanelControl, IFormViewControl
+    {
+        public void Initialize(FormView view)
+        {
+            Dock = DockStyle.Fill;
+        }
+    }
+}

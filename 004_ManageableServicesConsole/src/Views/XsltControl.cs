@@ -1,0 +1,19 @@
+using System.Windows.Forms;
+using ManageableServicesConsole.UserControls;
+using Microsoft.ManagementConsole;
+
+namespace ManageableServicesConsole.Views
+{
+    public class XsltControl : XmlNotepadPanelControl, IFormViewControl
+    {
+
+        #region IFormViewControl Members
+
+        public void Initialize(FormView view)
+        {
+            this.Dock = DockStyle.Fill;
+        }
+
+        #endregion
+    }
+}
