@@ -11,7 +11,6 @@ using System.Xml.XPath;
 using System.ServiceModel.Channels;
 using ESB;
 using System.ComponentModel.Design;
-using ESB.LoggingService.BizTalkTraceProfile;
 using System.IdentityModel.Claims;
 
 namespace MediatorActivityLibrary

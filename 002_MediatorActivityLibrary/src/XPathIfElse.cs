@@ -15,6 +15,7 @@ namespace MediatorActivityLibrary
     using System.Diagnostics;
     using System.ServiceModel.Channels;
     using System.Workflow.ComponentModel;
+    using System.Workflow.ComponentModel.Compiler;
     using ESB;
 
     /// <summary>

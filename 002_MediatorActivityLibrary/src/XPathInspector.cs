@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Collections.ObjectModel;
-using System.Workflow.ComponentModel.Design.Serialization;
 using System.CodeDom.Compiler;
 using System.CodeDom;
 using MediatorActivityLibrary.Forms;
@@ -25,11 +24,9 @@ using System.Workflow.Runtime;
 using System.Xml.XPath;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
-using Microsoft.Xml;
 using System.ServiceModel.Dispatcher;
 using System.Text.RegularExpressions;
 using System.Workflow.ComponentModel.Serialization;
-using MediatorActivityLibrary.XPath;
 using Message = System.ServiceModel.Channels.Message;
 
 namespace MediatorActivityLibrary

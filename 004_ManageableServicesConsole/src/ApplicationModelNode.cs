@@ -3,7 +3,6 @@ using Microsoft.ManagementConsole;
 using ManageableServicesConsole.Views;
 using ManageableServicesConsole.UserControls;
 using ManageableServicesConsole.ApplicationModel;
-using ESBGlobalServices;
 
 namespace ManageableServicesConsole
 {

@@ -2,7 +2,6 @@ using System.Workflow.Activities;
 using System.ComponentModel.Design;
 using System.Workflow.ComponentModel;
 using System.ComponentModel;
-using ESB.Contracts;
 using WSTransfer;
 using System.ServiceModel;
 

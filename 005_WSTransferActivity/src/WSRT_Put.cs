@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Workflow.Activities;
 using System.Workflow.ComponentModel;
-using ESB.Contracts;
 using WSTransfer;
 using System.ServiceModel;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Data.Linq;
 using System.Windows.Forms;
-using ManageableServicesConsole.Datamodel;
-using ManageableServicesConsole.Helpers;
 using ManageableServicesConsole.Views;
 using Microsoft.ManagementConsole;
 using System.Xml.Linq;

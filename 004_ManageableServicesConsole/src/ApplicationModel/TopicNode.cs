@@ -2,9 +2,7 @@ using Microsoft.ManagementConsole;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ManageableServicesConsole.Datamodel;
 using System.Linq;
-using ManageableServicesConsole.Helpers;
 using ManageableServicesConsole.Views;
 
 namespace ManageableServicesConsole.ApplicationModel

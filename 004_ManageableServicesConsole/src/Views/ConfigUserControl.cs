@@ -2,7 +2,6 @@ using Microsoft.ManagementConsole;
 using System.Windows.Forms;
 using System.Workflow.Runtime.Hosting;
 using System.Security.Policy;
-using ESB.Contracts;
 using MediatorActivityLibrary;
 using System.Workflow.ComponentModel.Design;
 using WorkflowDesignerControl;

@@ -10,8 +10,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.ManagementConsole;
 using ManageableServicesConsole.ApplicationModel;
-using ManageableServicesConsole.ApplicationData;
-using ManageableServicesConsole.BaseApplication;
 using System.Diagnostics;
 
 namespace ManageableServicesConsole.Views

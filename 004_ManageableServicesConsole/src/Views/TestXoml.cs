@@ -7,7 +7,6 @@ using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Design;
 using System.Workflow.ComponentModel.Compiler;
-using System.Workflow.ComponentModel.Design.Serialization;
 using System.Workflow.Runtime;
 
 namespace ManageableServicesConsole.Views

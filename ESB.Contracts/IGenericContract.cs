@@ -2,7 +2,7 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
-namespace LocalRepositoryService
+namespace ESB
 {
     /// <summary>
     /// Generic contract shared by two services

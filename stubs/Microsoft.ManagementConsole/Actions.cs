@@ -1,0 +1,118 @@
+/*
+ * Stand-in for the actions and status objects of the management console API (Microsoft.ManagementConsole):
+ * actions pane items, and the status objects handed to the snap-in's handlers, whose text the console
+ * shows. Handlers run synchronously; one that did not ask for manual completion is completed on return.
+ */
+using System;
+
+namespace Microsoft.ManagementConsole
+{
+    public abstract class ActionsPaneItem
+    {
+        public string DisplayName { get; set; }
+        public string Description { get; set; }
+        public object Tag { get; set; }
+    }
+
+    public class Action : ActionsPaneItem
+    {
+        public Action()
+        {
+        }
+
+        public Action(string displayName, string description, int imageIndex, object tag)
+        {
+            DisplayName = displayName;
+            Description = description;
+            ImageIndex = imageIndex;
+            Tag = tag;
+        }
+
+        public int ImageIndex { get; set; }
+    }
+
+    public class ActionsPaneItemCollection : MmcCollection<ActionsPaneItem>
+    {
+    }
+
+    public abstract class Status
+    {
+        private readonly SnapIn snapIn;
+        private string text;
+
+        internal Status(SnapIn snapIn)
+        {
+            this.snapIn = snapIn;
+        }
+
+        /// <summary>The last text reported; the console shows it in its status bar.</summary>
+        public string Text
+        {
+            get { return text; }
+            protected set
+            {
+                text = value;
+                if (snapIn != null) snapIn.SetStatus(value);
+            }
+        }
+
+        public bool IsCompleted { get; protected set; }
+
+        internal void CheckSelection()
+        {
+            if (snapIn != null) snapIn.CheckSelection();
+        }
+    }
+
+    public class SyncStatus : Status
+    {
+        internal SyncStatus(SnapIn snapIn) : base(snapIn)
+        {
+        }
+
+        internal SyncStatus Finish()
+        {
+            IsCompleted = true;
+            return this;
+        }
+    }
+
+    public class AsyncStatus : Status
+    {
+        internal AsyncStatus(SnapIn snapIn) : base(snapIn)
+        {
+        }
+
+        public bool IsManualCompletion { get; private set; }
+
+        public int WorkProcessed { get; private set; }
+
+        public int TotalWork { get; private set; }
+
+        /// <summary>The handler promises to call Complete itself.</summary>
+        public void EnableManualCompletion()
+        {
+            IsManualCompletion = true;
+        }
+
+        public void ReportProgress(int workProcessed, int totalWork, string statusText)
+        {
+            WorkProcessed = workProcessed;
+            TotalWork = totalWork;
+            Text = statusText;
+        }
+
+        public void Complete(string statusText, bool autoResume)
+        {
+            IsCompleted = true;
+            Text = statusText;
+        }
+
+        internal AsyncStatus Finish()
+        {
+            if (!IsManualCompletion && !IsCompleted) IsCompleted = true;
+            else if (!IsCompleted) Text = (Text == null ? "" : Text + " ") + "(not completed)";
+            return this;
+        }
+    }
+}
