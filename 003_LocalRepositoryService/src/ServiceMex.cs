@@ -4,6 +4,7 @@ using System.Text;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using WSTransfer;
+using ESB;
 using System.Xml;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;

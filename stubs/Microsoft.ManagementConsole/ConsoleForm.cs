@@ -48,13 +48,12 @@ namespace Microsoft.ManagementConsole
     internal class ConsoleForm : Form
     {
         private readonly SnapIn snapIn;
-        private readonly TreeView tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
+        private readonly TreeView tree = new TreeView { Dock = DockStyle.Left, Width = 260, HideSelection = false };
         private readonly Label descriptionBar = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft };
         private readonly ComboBox viewBox = new ComboBox { Dock = DockStyle.Right, Width = 220, DropDownStyle = ComboBoxStyle.DropDownList };
         private readonly Panel content = new Panel { Dock = DockStyle.Fill };
         private readonly ListView list = new ListView { Dock = DockStyle.Fill, FullRowSelect = true, HideSelection = false };
-        private readonly FlowLayoutPanel actions = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
-        private readonly SplitContainer inner = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel2 };
+        private readonly FlowLayoutPanel actions = new FlowLayoutPanel { Dock = DockStyle.Right, Width = 220, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
         private readonly ToolStripStatusLabel status = new ToolStripStatusLabel();
         private readonly ToolTip toolTip = new ToolTip();
         private readonly Timer timer = new Timer { Interval = 250 };
@@ -69,18 +68,18 @@ namespace Microsoft.ManagementConsole
             Text = "Console - " + (snapIn.RootNode == null ? snapIn.GetType().Name : snapIn.RootNode.DisplayName);
             Size = new Size(1100, 700);
 
-            SplitContainer outer = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 260 };
-            outer.Panel1.Controls.Add(tree);
-            outer.Panel2.Controls.Add(inner);
             Panel top = new Panel { Dock = DockStyle.Top, Height = 26 };
             top.Controls.Add(descriptionBar);
             top.Controls.Add(viewBox);
-            inner.Panel1.Controls.Add(content);
-            inner.Panel1.Controls.Add(top);
-            inner.Panel2.Controls.Add(actions);
             StatusStrip strip = new StatusStrip();
             strip.Items.Add(status);
-            Controls.Add(outer);
+            // Docking runs from the last control added to the first.
+            Controls.Add(content);
+            Controls.Add(top);
+            Controls.Add(new Splitter { Dock = DockStyle.Right });
+            Controls.Add(actions);
+            Controls.Add(new Splitter { Dock = DockStyle.Left });
+            Controls.Add(tree);
             Controls.Add(strip);
 
             tree.BeforeExpand += (sender, e) => Call(() => { ScopeNode node = e.Node.Tag as ScopeNode; if (node != null) node.Expand(); }, true);
@@ -97,7 +96,6 @@ namespace Microsoft.ManagementConsole
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            try { inner.SplitterDistance = Math.Max(100, inner.Width - 230); } catch (Exception) { }
             Call(() => snapIn.SelectScopeNode(snapIn.RootNode), true);
             if (tree.Nodes.Count > 0) { syncing = true; tree.Nodes[0].Expand(); syncing = false; }
             timer.Start();
@@ -238,6 +236,7 @@ namespace Microsoft.ManagementConsole
                 if (node != null)
                     foreach (ViewDescription description in node.ViewDescriptions) viewBox.Items.Add(description.DisplayName ?? "");
             }
+            viewBox.Visible = viewBox.Items.Count > 0;
             if (viewBox.SelectedIndex != snapIn.CurrentViewIndex) viewBox.SelectedIndex = snapIn.CurrentViewIndex;
             descriptionBar.Text = view == null ? "" : view.DescriptionBarText ?? "";
         }
