@@ -23,7 +23,9 @@ namespace ESB
             if (behavior != null)
             {
                 ServicesSection services = ConfigurationManager.GetSection("system.serviceModel/services") as ServicesSection;
-                ServiceElement service = services == null ? null : services.Services[host.Description.ConfigurationName];
+                // Mono leaves ConfigurationName empty; the service type's full name is its default
+                string name = String.IsNullOrEmpty(host.Description.ConfigurationName) ? host.Description.ServiceType.FullName : host.Description.ConfigurationName;
+                ServiceElement service = services == null ? null : services.Services[name];
                 behavior.ApplyConfiguration(host, config, new ServiceModelSection(service));
             }
             return host;

@@ -1,6 +1,7 @@
 /*
  * Stands in for the LINQ to SQL DataContext (System.Data.Linq) over a folder instead of SQL Server.
- * The connection string's Data Source names the folder and Initial Catalog the database: its rows are kept
+ * The connection string's Data Source names the folder (|DataDirectory| in it is the AppDomain's DataDirectory, else the
+ * program's folder) and Initial Catalog the database: its rows are kept
  * in <folder>/<Initial Catalog>.xml (layout in Store.cs). Rows are read into memory when a table is first
  * used and again when the file has changed since (objects already loaded are kept, as an identity cache).
  * SubmitChanges takes a lock file, re-reads the file as it is then, applies this context's inserts, changed
@@ -502,7 +503,9 @@ namespace System.Data.Linq
             {
                 DbConnectionStringBuilder builder = new DbConnectionStringBuilder { ConnectionString = value };
                 connectionString = value;
-                dataSource = Value(builder, "Data Source", "Server", "Address") ?? ".";
+                string dataDirectory = AppDomain.CurrentDomain.GetData("DataDirectory") as string;
+                dataSource = (Value(builder, "Data Source", "Server", "Address") ?? ".")
+                    .Replace("|DataDirectory|", string.IsNullOrEmpty(dataDirectory) ? AppDomain.CurrentDomain.BaseDirectory : dataDirectory);
                 database = Value(builder, "Initial Catalog", "Database") ?? defaultDatabase;
             }
         }

@@ -11,6 +11,7 @@ using System.Configuration;
 using System.Diagnostics;
 using System.ServiceModel.Configuration;
 using System.Text.RegularExpressions;
+using System.ServiceModel.Administration;
 
 namespace System.Management
 {
@@ -155,6 +156,10 @@ namespace System.Management
         public void Dispose() { }
     }
 
+}
+
+namespace System.ServiceModel.Administration
+{
     /// <summary>
     /// The AppDomainInfo instance of this application domain, read from its configuration once
     /// </summary>

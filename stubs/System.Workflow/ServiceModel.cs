@@ -1,6 +1,7 @@
 /*
- * Stand-in for the WF parts of WCF 3.5 (System.WorkflowServices): the workflow runtime service
- * behavior and its configuration element.
+ * Stand-in for the WF parts of WCF 3.5 (System.WorkflowServices): the context message property,
+ * which Mono's System.ServiceModel lacks, the workflow runtime service behavior and its
+ * configuration element.
  */
 using System;
 using System.Collections.Generic;
@@ -133,6 +134,36 @@ namespace System.ServiceModel.Configuration
         protected override object GetElementKey(ConfigurationElement element)
         {
             return ((WorkflowRuntimeServiceElement)element).Type;
+        }
+    }
+}
+
+namespace System.ServiceModel.Channels
+{
+    public class ContextMessageProperty
+    {
+        public const string Name = "ContextMessageProperty";
+
+        public ContextMessageProperty() : this(new Dictionary<string, string>()) { }
+
+        public ContextMessageProperty(IDictionary<string, string> context)
+        {
+            Context = new Dictionary<string, string>(context);
+        }
+
+        public IDictionary<string, string> Context { get; private set; }
+
+        public static bool TryGet(Message message, out ContextMessageProperty contextMessageProperty)
+        {
+            object value;
+            message.Properties.TryGetValue(Name, out value);
+            contextMessageProperty = value as ContextMessageProperty;
+            return contextMessageProperty != null;
+        }
+
+        public void AddOrReplaceInMessage(Message message)
+        {
+            message.Properties[Name] = this;
         }
     }
 }

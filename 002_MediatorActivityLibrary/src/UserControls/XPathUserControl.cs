@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.ServiceModel.Dispatcher;
+using ESB;
 
 namespace MediatorActivityLibrary.UserControls
 {

@@ -16,8 +16,7 @@ namespace LocalRepositoryService.Properties {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
-        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=localhost\\SQLEXPRESS;Initial Catalog=LocalRepository;Integrated" +
-            " Security=True")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=|DataDirectory|;Initial Catalog=LocalRepository")]
         public string LocalRepositoryConnectionString {
             get {
                 return ((string)(this["LocalRepositoryConnectionString"]));

@@ -9,7 +9,7 @@ using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Compiler;
 using System.Workflow.Runtime;
 using System.Workflow.ComponentModel.Serialization;
-using ManageableServicesConsole.UserControls;
+using MediatorActivityLibrary.UserControls;
 
 namespace ManageableServicesConsole.Views
 {

@@ -3,7 +3,7 @@ using Microsoft.ManagementConsole;
 
 namespace ManageableServicesConsole.Views
 {
-    public class RulesUserControl : ManageableServicesConsole.UserControls.XmlNotepadPanelControl, IFormViewControl
+    public class RulesUserControl : MediatorActivityLibrary.UserControls.XmlNotepadPanelControl, IFormViewControl
     {
         public void Initialize(FormView view)
         {

@@ -4,7 +4,7 @@ using Microsoft.ManagementConsole;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using ManageableServicesConsole.ApplicationModel;
-using ManageableServicesConsole.UserControls;
+using MediatorActivityLibrary.UserControls;
 
 namespace ManageableServicesConsole.Views
 {

@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using ManageableServicesConsole.UserControls;
+using MediatorActivityLibrary.UserControls;
 using Microsoft.ManagementConsole;
 
 namespace ManageableServicesConsole.Views

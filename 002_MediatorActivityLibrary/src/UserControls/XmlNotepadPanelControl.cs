@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using Microsoft.XmlNotepad;
 
-namespace ManageableServicesConsole.UserControls
+namespace MediatorActivityLibrary.UserControls
 {
     public class XmlNotepadPanelControl : Panel
     {
