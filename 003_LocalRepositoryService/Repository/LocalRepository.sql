@@ -1,6 +1,6 @@
 -- The LocalRepository database on SQL Server: the tables that the LINQ to SQL entities of LocalRepositoryService
 -- (dbo.Wsdl) and of the console map, and spBootstrapQuery that BootstrapService calls. The seed rows of
--- AuthoringTypes and ProtectionLevels are at the end (the console's data file holds the same rows).
+-- AuthoringTypes and ProtectionLevels are in 004_ManageableServicesConsole/Data/LocalRepository.xml.
 CREATE TABLE dbo.AuthoringTypes (
     id tinyint NOT NULL PRIMARY KEY,
     authoringType ntext NOT NULL
@@ -141,8 +141,3 @@ AS
     ORDER BY gd.priority, gs.priority;
 GO
 
--- Seed rows: the names are those of the console's AuthoringType enumeration and of
--- System.Net.Security.ProtectionLevel, each id its value.
-INSERT INTO dbo.AuthoringTypes (id, authoringType) VALUES (0, 'XomlWorkflowService'), (1, 'TypeWorfklowService'), (2, 'Service');
-INSERT INTO dbo.ProtectionLevels (id, protectionLevel) VALUES (0, 'None'), (1, 'Sign'), (2, 'EncryptAndSign');
-GO
