@@ -1,8 +1,8 @@
 /*
- * Hosts ServiceMex as app.config describes it (wsHttpBinding on 127.0.0.1 under /repository/mex, the addressFilter
+ * Hosts ServiceMex as app.config describes it (basicHttpBinding on 127.0.0.1 under /repository/mex, the addressFilter
  * behavior) over the repository folder named on the command line: WSDLs are read from dbo.Wsdl of
  * <folder>/LocalRepository.xml, or of <folder>/<database>.xml when a database name follows the folder.
- *   mono RepositoryHost.exe <folder> [database]
+ *   mono examples/RepositoryHost/bin/Debug/net48/RepositoryHost.exe examples/RepositoryHost/Repository [database]
  */
 using System;
 using System.IO;

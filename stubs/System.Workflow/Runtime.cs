@@ -1,11 +1,16 @@
 /*
  * Stand-in for the WF 3.x runtime (System.Workflow.Runtime): a WorkflowRuntime that holds its
- * services and creates workflow instances through its loader service, and the hosting services.
+ * services, creates workflow instances through its loader service (XOML is read and validated) and
+ * runs an instance synchronously on the calling thread, reporting completion or termination.
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Xml;
 using System.Workflow.ComponentModel;
+using System.Workflow.ComponentModel.Compiler;
+using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.Runtime.Hosting;
 
 namespace System.Workflow.Runtime
@@ -19,6 +24,9 @@ namespace System.Workflow.Runtime
 
         public string Name { get; set; }
         public bool IsStarted { get; private set; }
+
+        public event EventHandler<WorkflowCompletedEventArgs> WorkflowCompleted;
+        public event EventHandler<WorkflowTerminatedEventArgs> WorkflowTerminated;
 
         public void AddService(object service)
         {
@@ -37,7 +45,7 @@ namespace System.Workflow.Runtime
 
         public object GetService(Type serviceType)
         {
-            return _services.Find(s => serviceType.IsInstanceOfType(s));
+            return serviceType.IsInstanceOfType(this) ? this : _services.Find(s => serviceType.IsInstanceOfType(s));
         }
 
         public T GetService<T>()
@@ -62,7 +70,12 @@ namespace System.Workflow.Runtime
 
         public WorkflowInstance CreateWorkflow(Type workflowType)
         {
-            return new WorkflowInstance(this, Loader.CreateInstance(workflowType));
+            return CreateWorkflow(workflowType, null);
+        }
+
+        public WorkflowInstance CreateWorkflow(Type workflowType, Dictionary<string, object> namedArgumentValues)
+        {
+            return new WorkflowInstance(this, Loader.CreateInstance(workflowType), namedArgumentValues);
         }
 
         public WorkflowInstance CreateWorkflow(XmlReader workflowDefinitionReader)
@@ -72,19 +85,43 @@ namespace System.Workflow.Runtime
 
         public WorkflowInstance CreateWorkflow(XmlReader workflowDefinitionReader, XmlReader rulesReader, Dictionary<string, object> namedArgumentValues)
         {
-            return new WorkflowInstance(this, Loader.CreateInstance(workflowDefinitionReader, rulesReader));
+            return new WorkflowInstance(this, Loader.CreateInstance(workflowDefinitionReader, rulesReader), namedArgumentValues);
+        }
+
+        internal void OnCompleted(WorkflowCompletedEventArgs e)
+        {
+            if (WorkflowCompleted != null)
+                WorkflowCompleted(this, e);
+        }
+
+        internal void OnTerminated(WorkflowTerminatedEventArgs e)
+        {
+            if (WorkflowTerminated != null)
+                WorkflowTerminated(this, e);
         }
     }
 
     public sealed class WorkflowInstance
     {
-        private readonly Activity _definition;
+        private readonly Activity _workflow;
+        private readonly WorkflowExecutor _executor;
 
-        internal WorkflowInstance(WorkflowRuntime runtime, Activity definition)
+        internal WorkflowInstance(WorkflowRuntime runtime, Activity workflow, Dictionary<string, object> namedArgumentValues)
         {
             WorkflowRuntime = runtime;
-            _definition = definition;
+            _workflow = workflow;
             InstanceId = Guid.NewGuid();
+            foreach (var argument in namedArgumentValues ?? new Dictionary<string, object>())
+            {
+                PropertyInfo property = workflow.GetType().GetProperty(argument.Key);
+                if (property == null || !property.CanWrite)
+                    throw new ArgumentException(string.Format("Workflow '{0}' has no parameter '{1}'", workflow.Name, argument.Key));
+                property.SetValue(workflow, argument.Value, null);
+            }
+            _executor = new WorkflowExecutor(InstanceId, runtime);
+            workflow.Executor = _executor;
+            foreach (Activity activity in Activity.Descendants(workflow).ToList())
+                activity.InitializeForRuntime(_executor);
         }
 
         public Guid InstanceId { get; private set; }
@@ -92,8 +129,57 @@ namespace System.Workflow.Runtime
 
         public Activity GetWorkflowDefinition()
         {
-            return _definition;
+            return _workflow;
         }
+
+        /// <summary>Runs the workflow to its end on this thread; failures terminate it.</summary>
+        public void Start()
+        {
+            try
+            {
+                Run(null);
+            }
+            catch (Exception e)
+            {
+                WorkflowRuntime.OnTerminated(new WorkflowTerminatedEventArgs(this, e));
+                return;
+            }
+            Dictionary<string, object> outputs = new Dictionary<string, object>();
+            for (Type t = _workflow.GetType(); t.Assembly != typeof(Activity).Assembly; t = t.BaseType)
+                foreach (PropertyInfo property in t.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
+                    outputs[property.Name] = property.GetValue(_workflow, null);
+            WorkflowRuntime.OnCompleted(new WorkflowCompletedEventArgs(this, outputs));
+        }
+
+        /// <summary>Runs the workflow with an extra service (e.g. a service request); exceptions propagate.</summary>
+        internal void Run(object localService)
+        {
+            if (localService != null)
+                _executor.AddLocalService(localService);
+            ActivityExecutionContext.Start(_executor, _workflow);
+            _executor.Run();
+            if (_workflow.ExecutionStatus != ActivityExecutionStatus.Closed)
+                throw new InvalidOperationException(string.Format("Workflow '{0}' did not close", _workflow.Name));
+        }
+    }
+
+    public class WorkflowEventArgs : EventArgs
+    {
+        internal WorkflowEventArgs(WorkflowInstance instance) { WorkflowInstance = instance; }
+        public WorkflowInstance WorkflowInstance { get; private set; }
+    }
+
+    public class WorkflowCompletedEventArgs : WorkflowEventArgs
+    {
+        internal WorkflowCompletedEventArgs(WorkflowInstance instance, Dictionary<string, object> outputs) : base(instance) { OutputParameters = outputs; }
+        public Dictionary<string, object> OutputParameters { get; private set; }
+        public Activity WorkflowDefinition { get { return WorkflowInstance.GetWorkflowDefinition(); } }
+    }
+
+    public class WorkflowTerminatedEventArgs : WorkflowEventArgs
+    {
+        internal WorkflowTerminatedEventArgs(WorkflowInstance instance, Exception exception) : base(instance) { Exception = exception; }
+        public Exception Exception { get; private set; }
     }
 }
 
@@ -119,11 +205,18 @@ namespace System.Workflow.Runtime.Hosting
             return (Activity)Activator.CreateInstance(workflowType);
         }
 
+        /// <summary>Reads the XOML and validates it; rules are not read (no rules engine).</summary>
         protected internal override Activity CreateInstance(XmlReader workflowDefinitionReader, XmlReader rulesReader)
         {
             if (workflowDefinitionReader == null)
                 throw new ArgumentNullException("workflowDefinitionReader");
-            throw new NotSupportedException("XOML workflows are not read by this stand-in yet");
+            Activity workflow = new WorkflowMarkupSerializer().Deserialize(workflowDefinitionReader) as Activity;
+            if (workflow == null)
+                throw new ArgumentException("The XOML root is not an activity");
+            ValidationErrorCollection errors = ValidationManager.ValidateWorkflow(workflow, Runtime);
+            if (errors.HasErrors)
+                throw new WorkflowValidationFailedException(string.Format("Workflow '{0}' failed validation:", workflow.Name), errors);
+            return workflow;
         }
     }
 }

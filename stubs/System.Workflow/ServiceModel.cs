@@ -8,10 +8,142 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Xml;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.Workflow.Activities;
+using System.Workflow.ComponentModel;
+using System.Workflow.ComponentModel.Serialization;
 using System.Workflow.Runtime;
+
+namespace System.ServiceModel
+{
+    public class WorkflowServiceHost : ServiceHostBase
+    {
+        private readonly string xoml;
+        private Dictionary<string, int> inputCounts;
+
+        public WorkflowServiceHost(string workflowDefinitionPath, params Uri[] baseAddresses)
+            : this(XmlReader.Create(workflowDefinitionPath), baseAddresses)
+        {
+        }
+
+        public WorkflowServiceHost(XmlReader workflowDefinitionReader, params Uri[] baseAddresses)
+        {
+            using (workflowDefinitionReader)
+            {
+                workflowDefinitionReader.MoveToContent();
+                xoml = workflowDefinitionReader.ReadOuterXml();
+            }
+            InitializeDescription(new UriSchemeKeyedCollection(baseAddresses));
+        }
+
+        protected override ServiceDescription CreateDescription(out IDictionary<string, ContractDescription> implementedContracts)
+        {
+            Activity workflow = (Activity)new WorkflowMarkupSerializer().Deserialize(XmlReader.Create(new StringReader(xoml)));
+            WorkflowServiceAttributes attributes = ReceiveActivity.GetWorkflowServiceAttributes(workflow) ?? new WorkflowServiceAttributes();
+            ServiceDescription description = new ServiceDescription
+            {
+                Name = attributes.Name ?? workflow.Name,
+                Namespace = attributes.Namespace ?? "http://tempuri.org/",
+                ConfigurationName = attributes.ConfigurationName ?? workflow.Name
+            };
+            implementedContracts = new Dictionary<string, ContractDescription>();
+            inputCounts = new Dictionary<string, int>();
+            foreach (ReceiveActivity receive in Activity.Descendants(workflow).OfType<ReceiveActivity>())
+            {
+                TypedOperationInfo operation = receive.ServiceOperationInfo as TypedOperationInfo;
+                if (operation == null || operation.ContractType == null)
+                    throw new InvalidOperationException(string.Format("ReceiveActivity '{0}' names no contract type", receive.Name));
+                ContractDescription contract = ContractDescription.GetContract(operation.ContractType);
+                implementedContracts[contract.ConfigurationName] = contract;
+                foreach (OperationDescription description1 in contract.Operations)
+                    inputCounts[description1.Name] = description1.SyncMethod.GetParameters().Length;
+            }
+            if (implementedContracts.Count == 0)
+                throw new InvalidOperationException(string.Format("Workflow '{0}' has no ReceiveActivity", workflow.Name));
+            description.Behaviors.Add(new WorkflowDispatchBehavior(this));
+            return description;
+        }
+
+        private WorkflowRuntime Runtime
+        {
+            get
+            {
+                WorkflowRuntimeBehavior behavior = Description.Behaviors.Find<WorkflowRuntimeBehavior>();
+                if (behavior == null)
+                    Description.Behaviors.Add(behavior = new WorkflowRuntimeBehavior());
+                return behavior.WorkflowRuntime;
+            }
+        }
+
+        /// <summary>Creates the workflow through the runtime's loader and runs it for one request.</summary>
+        private object Run(string operation, object[] inputs)
+        {
+            WorkflowInstance instance = Runtime.CreateWorkflow(XmlReader.Create(new StringReader(xoml)));
+            ReceiveRequest request = new ReceiveRequest { Operation = operation, Inputs = inputs };
+            instance.Run(request);
+            if (!request.Received)
+                throw new InvalidOperationException(string.Format("Workflow '{0}' received no '{1}' request", instance.GetWorkflowDefinition().Name, operation));
+            return request.ReturnValue;
+        }
+
+        private sealed class WorkflowDispatchBehavior : IServiceBehavior, IInstanceProvider
+        {
+            private readonly WorkflowServiceHost host;
+
+            internal WorkflowDispatchBehavior(WorkflowServiceHost host) { this.host = host; }
+
+            public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase, Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters) { }
+            public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase) { }
+
+            public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+            {
+                host.Runtime.StartRuntime();
+                foreach (ChannelDispatcher channelDispatcher in serviceHostBase.ChannelDispatchers.OfType<ChannelDispatcher>())
+                    foreach (EndpointDispatcher endpoint in channelDispatcher.Endpoints)
+                    {
+                        endpoint.DispatchRuntime.InstanceProvider = this;
+                        foreach (DispatchOperation operation in endpoint.DispatchRuntime.Operations)
+                            operation.Invoker = new WorkflowOperationInvoker(host, operation.Name);
+                    }
+            }
+
+            public object GetInstance(InstanceContext instanceContext) { return host; }
+            public object GetInstance(InstanceContext instanceContext, Message message) { return host; }
+            public void ReleaseInstance(InstanceContext instanceContext, object instance) { }
+        }
+
+        private sealed class WorkflowOperationInvoker : IOperationInvoker
+        {
+            private readonly WorkflowServiceHost host;
+            private readonly string operation;
+
+            internal WorkflowOperationInvoker(WorkflowServiceHost host, string operation)
+            {
+                this.host = host;
+                this.operation = operation;
+            }
+
+            public bool IsSynchronous { get { return true; } }
+            public bool CanCreateInstance { get { return true; } }
+            public object[] AllocateInputs() { return new object[host.inputCounts[operation]]; }
+
+            public object Invoke(object instance, object[] inputs, out object[] outputs)
+            {
+                outputs = new object[0];
+                return host.Run(operation, inputs);
+            }
+
+            public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state) { throw new NotSupportedException(); }
+            public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result) { throw new NotSupportedException(); }
+        }
+    }
+}
 
 namespace System.ServiceModel.Description
 {

@@ -101,6 +101,8 @@ namespace ManageableServicesConsole.ApplicationModel
                 // Every authoring type gets a ConfigNode first and a WsdlNode last; only the nodes
                 // between them vary.
                 this.Children.Add(new ConfigNode(id));
+                this.Children.Add(new ServiceEndpointsNode(id));
+                this.Children.Add(new ClientEndpointsNode(id));
 
                 if (_serviceInfo.AuthoringType == AuthoringType.Service)
                 {

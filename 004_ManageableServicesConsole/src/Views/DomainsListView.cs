@@ -190,6 +190,7 @@ namespace ManageableServicesConsole.Views
                                 if (newNode == null)
                                 {
                                     newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[8]);
+                                    newNode.DisplayName = selectedDomainVersion;
                                     this.ScopeNode.Children.Add(newNode);
                                 }
 
@@ -205,6 +206,7 @@ namespace ManageableServicesConsole.Views
                                 if (newNode == null)
                                 {
                                     newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[8]);
+                                    newNode.DisplayName = selectedDomainVersion;
                                     DomainNode.Children.Add(newNode);
                                 }
 

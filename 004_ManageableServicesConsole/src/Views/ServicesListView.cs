@@ -98,7 +98,7 @@ namespace ManageableServicesConsole.Views
                 query = from s in repository.Services
                         where
                             ((this.ScopeNode is ServicesNode) || (s.id == selectedServiceId) || 
-                                ((this.ScopeNode is TopicNode) && (s.topic == this.ScopeNode.Parent.DisplayName)) || 
+                                ((this.ScopeNode is TopicNode) && (s.topic == this.ScopeNode.DisplayName)) || 
                                 ((this.ScopeNode is ServiceNode) && (s.name == this.ScopeNode.DisplayName) && (s.topic == this.ScopeNode.Parent.DisplayName)))
                         orderby s.isTemplate ascending
                         select new ServiceInfo
