@@ -3,6 +3,7 @@ using System.Xml;
 using System.Workflow.ComponentModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Dispatcher;
+using ESB;
 
 namespace MediatorActivityLibrary
 {

@@ -47,7 +47,8 @@ namespace ManageableServicesConsole
             if (Directory.Exists(folder) && Directory.GetFileSystemEntries(folder).Length > 0)
                 return;
             Directory.CreateDirectory(folder);
-            string data = Path.Combine(Path.GetDirectoryName(typeof(LocalRepositorySnapIn).Assembly.Location), "Data");
+            // The data file ships beside the console's assembly (CodeBase: the place it was loaded from, not a shadow copy).
+            string data = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(LocalRepositorySnapIn).Assembly.CodeBase).LocalPath), "Data");
             File.Copy(Path.Combine(data, fileName), Path.Combine(folder, fileName));
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -9,6 +10,7 @@ using ManageableServicesConsole.Views;
 using Microsoft.ManagementConsole;
 using Xunit;
 using Action = Microsoft.ManagementConsole.Action;
+using Application = ManageableServicesConsole.Application;
 using Domain = ManageableServicesConsole.AppDomain;
 
 namespace ESB.Tests
@@ -20,6 +22,7 @@ namespace ESB.Tests
         private readonly string folder = Path.Combine(Path.GetTempPath(), "esb-console-" + Guid.NewGuid().ToString("N"));
         private readonly LocalRepositorySnapIn snapIn;
         private readonly RepositoryDataContext repository;
+        private readonly List<string> boxes = new List<string>(); // the captions of the message boxes answered
 
         public ConsoleNodesTests()
         {
@@ -32,15 +35,19 @@ namespace ESB.Tests
             Directory.Delete(folder, true);
         }
 
-        // Answers the message boxes that the action shows (its confirmations) with the given button.
-        private static T Answer<T>(DialogResult answer, Func<T> run)
+        // Runs an action of the console, answering the message boxes it shows with the given button.
+        private T Answer<T>(DialogResult answer, Func<T> run)
         {
             using (Timer timer = new Timer { Interval = 50 })
             {
                 timer.Tick += (s, e) =>
                 {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                        if (form.Modal) form.DialogResult = answer;
+                    foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
+                        if (form.Modal)
+                        {
+                            boxes.Add(form.Text);
+                            form.DialogResult = answer;
+                        }
                 };
                 timer.Start();
                 return run();
@@ -64,11 +71,12 @@ namespace ESB.Tests
             return node.Children.Select(n => n.DisplayName).ToArray();
         }
 
-        private static AsyncStatus Select(MmcListView view, string name, string subItem0, string actionTag)
+        // Selects the row whose id column holds the id and runs the selection's action.
+        private AsyncStatus Select(MmcListView view, Guid id, string actionTag)
         {
-            view.SelectResultNodes(view.ResultNodes.Single(r => r.DisplayName == name && r.SubItemDisplayNames[0] == subItem0));
+            view.SelectResultNodes(view.ResultNodes.Single(r => r.SubItemDisplayNames[8] == id.ToString()));
             Action action = view.SelectionData.ActionsPaneItems.OfType<Action>().Single(a => (string)a.Tag == actionTag);
-            return view.InvokeSelectionAction(action);
+            return Answer(DialogResult.Yes, () => view.InvokeSelectionAction(action));
         }
 
         private Application AddApplication(string name, string version, params Domain[] domains)
@@ -137,13 +145,14 @@ namespace ESB.Tests
             RepositoryDataContext other = new RepositoryDataContext(repository.Connection.ConnectionString);
             Assert.DoesNotContain(other.Applications, a => a.id == first.id);
             Assert.DoesNotContain(other.GroupOfDomains, g => g.applicationId == first.id);
+            Assert.Single(boxes);
         }
 
         [Fact] // job 7
         public void DomainsNodeListsDomainsAndVersionsAndShowsTheSelectedOne()
         {
             AddDomain("Front", "1.0");
-            Domain second = AddDomain("Front", "2.0");
+            Domain second = AddDomain("Front", "2.0", AddService("Sales", "Orders", "1.0", AuthoringType.Service));
             AddDomain("Back", "1.0");
 
             DomainsNode domains = Node<DomainsNode>(null);
@@ -153,12 +162,13 @@ namespace ESB.Tests
             snapIn.SelectScopeNode(domains);
             DomainsListView list = Assert.IsType<DomainsListView>(snapIn.CurrentView);
             Assert.Equal(3, list.ResultNodes.Count);
-            Select(list, "Front", "2.0", "ShowSelected");
+            Select(list, second.id, "ShowSelected");
 
             DomainVersionNode shown = Assert.IsType<DomainVersionNode>(snapIn.SelectedScopeNode);
             Assert.Equal(second.id.ToString(), shown.DomainId);
             Assert.Equal("2.0", shown.DisplayName);
-            Assert.IsType<ServicesListView>(snapIn.CurrentView);
+            Assert.Single(Assert.IsType<ServicesListView>(snapIn.CurrentView).ResultNodes);
+            Assert.Empty(boxes);
         }
 
         [Fact] // job 9
@@ -181,6 +191,7 @@ namespace ESB.Tests
             Assert.Equal(new[] { "Front 2.0" }, other.AppDomains.Select(d => d.name + " " + d.version));
             Assert.DoesNotContain(other.GroupOfServices, g => g.appDomainId == first.id);
             Assert.Single(other.Services);
+            Assert.Equal(2, boxes.Count);
         }
 
         [Fact] // job 11
@@ -207,20 +218,20 @@ namespace ESB.Tests
             snapIn.SelectScopeNode(services);
             ServicesListView list = Assert.IsType<ServicesListView>(snapIn.CurrentView);
             Assert.Equal(4, list.ResultNodes.Count);
-            Select(list, "Orders", "Sales", "ShowSelected");
+            Select(list, template.id, "ShowSelected");
             ConfigNode config = Assert.IsType<ConfigNode>(snapIn.SelectedScopeNode);
             Assert.Same(Child(orders, "2.0"), config.Parent);
             Assert.IsType<ConfigFormView>(snapIn.CurrentView);
 
             snapIn.SelectScopeNode(services);
             list = (ServicesListView)snapIn.CurrentView;
-            list.SelectResultNodes(list.ResultNodes.Single(r => r.SubItemDisplayNames[8] == template.id.ToString()));
-            Action delete = list.SelectionData.ActionsPaneItems.OfType<Action>().Single(a => (string)a.Tag == "DeleteSelectedTemplate");
-            Answer(DialogResult.Yes, () => list.InvokeSelectionAction(delete));
+            Assert.Empty(boxes);
+            Select(list, template.id, "DeleteSelectedTemplate");
 
             Assert.Equal(3, list.ResultNodes.Count);
             Assert.Equal(new[] { "1.0" }, orders.Children.Select(n => n.DisplayName));
             Assert.DoesNotContain(new RepositoryDataContext(repository.Connection.ConnectionString).Services, s => s.id == template.id);
+            Assert.Equal(new[] { "Delete Template" }, boxes);
         }
     }
 }

@@ -69,7 +69,7 @@ namespace ManageableServicesConsole.ApplicationModel
         protected override void OnDelete(SyncStatus status)
         {
             // Check if the deletion is requested
-            if (System.Windows.Forms.MessageBox.Show("Are you shure to delete this domain version from repository?", string.Format("Delete Domain - '{0}.{1}'", base.Parent.DisplayName, base.DisplayName), System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
+            if (System.Windows.Forms.MessageBox.Show("Are you shure to delete this application version from repository?", string.Format("Delete Application - '{0}.{1}'", base.Parent.DisplayName, base.DisplayName), System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
             {
                 try
                 {
