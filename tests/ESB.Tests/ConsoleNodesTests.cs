@@ -17,6 +17,7 @@ namespace ESB.Tests
 {
     // The console's scope nodes and list views, driven through the MMC stand-in's entry points as its window does,
     // on a repository folder of their own that the snap-in seeds.
+    [Collection("Console")]
     public class ConsoleNodesTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "esb-console-" + Guid.NewGuid().ToString("N"));

@@ -276,7 +276,7 @@ namespace ManageableServicesConsole.UserControls
                     // are then replaced with that service's description and xoml.
                     this.selectedService = q.First ();
                     this.textBoxColumnDescription.Text = this.selectedService.description;
-                    this.workflowViewPanel1.Xoml = this.selectedService.xoml.ToString ();
+                    this.workflowViewPanel1.Xoml = this.selectedService.xoml == null ? null : this.selectedService.xoml.ToString ();
                 }
             }            
         }
