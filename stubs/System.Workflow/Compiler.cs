@@ -121,6 +121,12 @@ namespace System.Workflow.ComponentModel.Compiler
             DependencyObject dependencyObject = obj as DependencyObject;
             if (dependencyObject == null)
                 throw new ArgumentException("obj");
+            ValidateBinds(dependencyObject, errors);
+            return errors;
+        }
+
+        private static void ValidateBinds(DependencyObject dependencyObject, ValidationErrorCollection errors)
+        {
             foreach (var value in dependencyObject.Values.ToList())
             {
                 ActivityBind bind = value.Value as ActivityBind;
@@ -128,9 +134,8 @@ namespace System.Workflow.ComponentModel.Compiler
                     ValidateBind(dependencyObject, value.Key, bind, errors);
                 IEnumerable<WorkflowParameterBinding> parameters = value.Value as WorkflowParameterBindingCollection;
                 foreach (WorkflowParameterBinding parameter in parameters ?? new WorkflowParameterBinding[0])
-                    errors.AddRange(Validate(manager, parameter));
+                    ValidateBinds(parameter, errors);
             }
-            return errors;
         }
 
         private static void ValidateBind(DependencyObject owner, DependencyProperty property, ActivityBind bind, ValidationErrorCollection errors)

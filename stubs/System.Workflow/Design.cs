@@ -240,6 +240,12 @@ namespace System.Workflow.ComponentModel.Design
         public abstract string FileName { get; }
         public abstract TextReader GetFileReader(string filePath);
 
+        protected override void Initialize()
+        {
+            base.Initialize();
+            LoaderHost.AddService(typeof(WorkflowDesignerLoader), this);
+        }
+
         protected override void PerformLoad(IDesignerSerializationManager serializationManager)
         {
             Activity root;

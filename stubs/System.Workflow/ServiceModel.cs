@@ -13,6 +13,7 @@ using System.Linq;
 using System.Xml;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Workflow.Activities;
@@ -70,15 +71,25 @@ namespace System.ServiceModel
             return description;
         }
 
+        /// <summary>Mono looks the service element up by the service type: look it up by the configuration name.</summary>
+        protected override void ApplyConfiguration()
+        {
+            base.ApplyConfiguration();
+            ServicesSection services = ConfigurationManager.GetSection("system.serviceModel/services") as ServicesSection;
+            if (Description.Endpoints.Count == 0 && services != null && services.Services.ContainsKey(Description.ConfigurationName))
+                LoadConfigurationSection(services.Services[Description.ConfigurationName]);
+        }
+
         private WorkflowRuntime Runtime
         {
-            get
-            {
-                WorkflowRuntimeBehavior behavior = Description.Behaviors.Find<WorkflowRuntimeBehavior>();
-                if (behavior == null)
-                    Description.Behaviors.Add(behavior = new WorkflowRuntimeBehavior());
-                return behavior.WorkflowRuntime;
-            }
+            get { return Description.Behaviors.Find<WorkflowRuntimeBehavior>().WorkflowRuntime; }
+        }
+
+        protected override void OnOpening()
+        {
+            if (Description.Behaviors.Find<WorkflowRuntimeBehavior>() == null)
+                Description.Behaviors.Add(new WorkflowRuntimeBehavior());
+            base.OnOpening();
         }
 
         /// <summary>Creates the workflow through the runtime's loader and runs it for one request.</summary>
