@@ -2,7 +2,7 @@
  * Example host: does the host's part for one ESB service. It builds the ServiceHost from app.config
  * (address on 127.0.0.1, the ESB behavior extensions), hosts it for its ServiceConfigData with
  * ServiceHostActivator, adds the service-side tracing, opens the XOML workflow service of
- * Mediation/ and prints what the behaviors trace until Enter is pressed.
+ * Mediation/ and the WS-Transfer one of Transfer/, and prints what the behaviors trace until Enter is pressed.
  */
 using System;
 using System.ServiceModel;
@@ -50,6 +50,7 @@ namespace EsbHost
             service.ContextForward = ContextForwardType.ReceiveSendAll;
             host.Open();
             ServiceHostBase mediation = EsbHost.Mediation.MediationService.Open();
+            ServiceHostBase transfer = EsbHost.Transfer.TransferService.Open();
 
             foreach (ChannelDispatcher cd in host.ChannelDispatchers)
                 foreach (EndpointDispatcher ed in cd.Endpoints)
@@ -57,6 +58,7 @@ namespace EsbHost
                         Console.WriteLine("{0} {1}: invoker {2}", ed.EndpointAddress.Uri, operation.Name, operation.Invoker.GetType().Name);
             Console.WriteLine("Listening; press Enter to stop");
             Console.ReadLine();
+            transfer.Close();
             mediation.Close();
             host.Close();
         }

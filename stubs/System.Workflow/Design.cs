@@ -3,7 +3,8 @@
  * activity designers that follow their activity's changes (IComponentChangeService) and filter its
  * properties, root designers whose view (WorkflowView) lists the workflow's activities and passes a
  * double-click to the activity's designer, themes with their colours, a toolbox item, the bind
- * editor and a designer loader that reads XOML into the designer host.
+ * editor, a designer loader that reads XOML into the designer host and the type provider that a
+ * design surface registers (System.Workflow.ComponentModel.Compiler).
  */
 using System;
 using System.Collections;
@@ -176,11 +177,13 @@ namespace System.Workflow.ComponentModel.Design
         }
     }
 
-    /// <summary>Lists the activities of the root component; a double-click goes to the node's designer.</summary>
+    /// <summary>Lists the activities of the root component; selecting a node selects its activity (ISelectionService),
+    /// a double-click goes to the node's designer; Zoom scales the list's font.</summary>
     public class WorkflowView : UserControl
     {
-        private readonly TreeView tree = new TreeView { Dock = DockStyle.Fill };
+        private readonly TreeView tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
         private readonly IServiceProvider serviceProvider;
+        private int zoom = 100;
 
         public WorkflowView(IServiceProvider serviceProvider) : this(serviceProvider, null) { }
 
@@ -196,12 +199,40 @@ namespace System.Workflow.ComponentModel.Design
                 node.Text = title ?? node.Text;
                 tree.ExpandAll();
             }
+            tree.AfterSelect += (s, e) =>
+            {
+                ISelectionService selection = serviceProvider == null ? null : (ISelectionService)serviceProvider.GetService(typeof(ISelectionService));
+                if (selection != null)
+                    selection.SetSelectedComponents(new[] { e.Node.Tag });
+            };
             tree.NodeMouseDoubleClick += (s, e) =>
             {
                 ActivityDesigner designer = host == null ? null : host.GetDesigner((IComponent)e.Node.Tag) as ActivityDesigner;
                 if (designer != null)
                     designer.DoubleClick(new MouseEventArgs(e.Button, e.Clicks, e.X, e.Y, 0));
             };
+        }
+
+        public HScrollBar HScrollBar { get; } = new HScrollBar();
+        public VScrollBar VScrollBar { get; } = new VScrollBar();
+
+        /// <summary>The scale in percent (10 to 400) of the list's font.</summary>
+        public int Zoom
+        {
+            get { return zoom; }
+            set
+            {
+                zoom = Math.Max(10, Math.Min(400, value));
+                tree.Font = new Font(Font.FontFamily, Font.Size * zoom / 100f);
+            }
+        }
+
+        /// <summary>Zooms so that all rows fit the view's height, at most to 100%.</summary>
+        public void FitToScreenSize()
+        {
+            int rows = tree.GetNodeCount(true);
+            int rowHeight = Math.Max(1, tree.ItemHeight * 100 / zoom);
+            Zoom = rows == 0 || Height <= 0 ? 100 : Math.Min(100, Height * 100 / (rows * rowHeight));
         }
 
         private static TreeNode Add(TreeNodeCollection nodes, Activity activity)
@@ -257,6 +288,21 @@ namespace System.Workflow.ComponentModel.Design
         }
 
         protected override void PerformFlush(IDesignerSerializationManager serializationManager) { }
+    }
+}
+
+namespace System.Workflow.ComponentModel.Compiler
+{
+    public interface ITypeProvider { }
+
+    /// <summary>The assemblies whose types a designer's markup may name.</summary>
+    public sealed class TypeProvider : ITypeProvider
+    {
+        private readonly System.Collections.Generic.List<string> assemblyReferences = new System.Collections.Generic.List<string>();
+
+        public TypeProvider(IServiceProvider serviceProvider) { }
+
+        public void AddAssemblyReference(string path) { assemblyReferences.Add(path); }
     }
 }
 

@@ -1,6 +1,7 @@
 /*
- * Stand-in for the WF 3.x markup reader (System.Workflow.ComponentModel.Serialization): reads XOML
- * into activities. Element names map to types through 'clr-namespace:N;Assembly=A' (assemblies named
+ * Stand-in for the WF 3.x markup serializer (System.Workflow.ComponentModel.Serialization): reads XOML
+ * into activities and writes activities back as XOML that it reads. Element names map to types
+ * through 'clr-namespace:N;Assembly=A' (assemblies named
  * System.Workflow* and System.WorkflowServices map to this stand-in) and the workflow namespace;
  * attributes and property elements set members; x:Name names; {ActivityBind ...}, {x:Null} and
  * {x:Type ...} are read; Owner.Property elements of another type set attached properties.
@@ -28,6 +29,127 @@ namespace System.Workflow.ComponentModel.Serialization
             if (reader == null)
                 throw new ArgumentNullException("reader");
             return ReadObject(XElement.Load(reader));
+        }
+
+        /// <summary>Writes the object as XOML that Deserialize reads back: x:Name, members that differ from a new
+        /// instance's (bindings, {x:Null}, {x:Type}), lists and objects as property elements, child activities.</summary>
+        public void Serialize(XmlWriter writer, object obj)
+        {
+            if (writer == null)
+                throw new ArgumentNullException("writer");
+            if (obj == null)
+                throw new ArgumentNullException("obj");
+            Dictionary<string, string> prefixes = new Dictionary<string, string>();
+            XElement root = WriteObject(obj, prefixes);
+            root.Add(new XAttribute("xmlns", WorkflowNamespace), new XAttribute(XNamespace.Xmlns + "x", XamlNamespace));
+            foreach (KeyValuePair<string, string> prefix in prefixes)
+                root.Add(new XAttribute(XNamespace.Xmlns + prefix.Value, prefix.Key));
+            root.WriteTo(writer);
+        }
+
+        private static XNamespace NamespaceOf(Type type, Dictionary<string, string> prefixes)
+        {
+            if (type.Assembly == typeof(Activity).Assembly && workflowNamespaces.Contains(type.Namespace))
+                return WorkflowNamespace;
+            string uri = "clr-namespace:" + type.Namespace + ";Assembly=" + type.Assembly.FullName;
+            if (!prefixes.ContainsKey(uri))
+                prefixes.Add(uri, "ns" + prefixes.Count);
+            return uri;
+        }
+
+        private static XElement WriteObject(object obj, Dictionary<string, string> prefixes)
+        {
+            Type type = obj.GetType();
+            XNamespace ns = NamespaceOf(type, prefixes);
+            XElement element = new XElement(ns + type.Name);
+            Activity activity = obj as Activity;
+            if (activity != null && activity.Name != null)
+                element.Add(new XAttribute(XName.Get("Name", XamlNamespace), activity.Name));
+            object fresh = type.GetConstructor(Type.EmptyTypes) == null ? null : Activator.CreateInstance(type);
+            DependencyObject dependencyObject = obj as DependencyObject;
+            List<KeyValuePair<DependencyProperty, object>> set = dependencyObject == null ? new List<KeyValuePair<DependencyProperty, object>>() : dependencyObject.Values.ToList();
+            foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                DesignerSerializationVisibilityAttribute visibility = (DesignerSerializationVisibilityAttribute)Attribute.GetCustomAttribute(property, typeof(DesignerSerializationVisibilityAttribute));
+                if (property.GetIndexParameters().Length > 0 || !property.CanRead || (visibility != null && visibility.Visibility == DesignerSerializationVisibility.Hidden)
+                    || (activity != null && property.Name == "Name") || (obj is CompositeActivity && property.Name == "Activities"))
+                    continue;
+                DependencyProperty dp = set.Select(p => p.Key).FirstOrDefault(p => p.Name == property.Name && !p.IsAttached);
+                object value, initial;
+                try
+                {
+                    if (dp != null)
+                    {
+                        value = dependencyObject.GetValueBase(dp);
+                        initial = fresh == null ? dp.DefaultMetadata.DefaultValue : ((DependencyObject)fresh).GetValueBase(dp);
+                    }
+                    else if (dependencyObject != null && DependencyProperty.FromName(property.Name, type) != null && !(property.GetValue(obj, null) is IList))
+                        continue; // a dependency property left at its default
+                    else
+                    {
+                        value = property.GetValue(obj, null);
+                        initial = fresh == null ? null : property.GetValue(fresh, null);
+                    }
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+                IList list = value as IList;
+                if (list != null && !list.IsReadOnly && !(value is Array))
+                {
+                    if (list.Count > 0)
+                        element.Add(new XElement(ns + (type.Name + "." + property.Name), list.Cast<object>().Select(item => WriteObject(item, prefixes))));
+                }
+                else if ((dp != null || property.GetSetMethod() != null) && !Equals(value, initial))
+                    WriteMember(element, ns + (type.Name + "." + property.Name), property.Name, value, prefixes);
+            }
+            foreach (KeyValuePair<DependencyProperty, object> attached in set.Where(p => p.Key.IsAttached && !p.Key.IsEvent && !p.Key.OwnerType.IsInstanceOfType(obj) && p.Value != null))
+            {
+                XName name = NamespaceOf(attached.Key.OwnerType, prefixes) + (attached.Key.OwnerType.Name + "." + attached.Key.Name);
+                string text = WriteValue(attached.Value, element, prefixes);
+                element.Add(text == null ? new XElement(name, WriteObject(attached.Value, prefixes)) : new XElement(name, text));
+            }
+            CompositeActivity composite = obj as CompositeActivity;
+            if (composite != null)
+                foreach (Activity child in composite.Activities)
+                    element.Add(WriteObject(child, prefixes));
+            return element;
+        }
+
+        /// <summary>A value as attribute text when it has one, else as a property element holding the object.</summary>
+        private static void WriteMember(XElement element, XName propertyElement, string name, object value, Dictionary<string, string> prefixes)
+        {
+            string text = WriteValue(value, element, prefixes);
+            if (text != null)
+                element.Add(new XAttribute(name, text));
+            else if (!value.GetType().IsGenericType && value.GetType().GetConstructor(Type.EmptyTypes) != null)
+                element.Add(new XElement(propertyElement, WriteObject(value, prefixes)));
+        }
+
+        /// <summary>The attribute text of a value: a markup extension or a string; null for an object without one.</summary>
+        private static string WriteValue(object value, XElement scope, Dictionary<string, string> prefixes)
+        {
+            if (value == null)
+                return "{x:Null}";
+            ActivityBind bind = value as ActivityBind;
+            if (bind != null)
+                return "{ActivityBind " + bind.Name + (bind.Path == null ? "" : ",Path=" + bind.Path) + "}";
+            Type type = value as Type;
+            if (type != null)
+            {
+                XNamespace ns = NamespaceOf(type, prefixes);
+                return "{x:Type " + (ns == WorkflowNamespace ? "" : prefixes[ns.NamespaceName] + ":") + type.Name + "}";
+            }
+            string text = value as string;
+            if (text == null)
+            {
+                TypeConverter converter = TypeDescriptor.GetConverter(value.GetType());
+                if (!converter.CanConvertFrom(typeof(string)) || !converter.CanConvertTo(typeof(string)))
+                    return null;
+                text = converter.ConvertToString(null, CultureInfo.InvariantCulture, value);
+            }
+            return text.StartsWith("{", StringComparison.Ordinal) ? "{}" + text : text;
         }
 
         private static Type ResolveType(XNamespace ns, string name, XElement scope)

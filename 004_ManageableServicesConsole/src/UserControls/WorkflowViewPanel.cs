@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
+using WorkflowDesignerControl;
 
 namespace ManageableServicesConsole.UserControls
 {
