@@ -21,6 +21,7 @@ namespace ManageableServicesConsole.Views
             base.OnInitialize(status);
 
             // Add more action item(s) for this view
+            ScopeNode.ActionsPaneItems.Clear(); // shown again on each selection: add its actions once
             this.ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Save config", "Save config to repository", 0, "SaveConfig"));
             this.ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Reload config", "Reload config from repository", 0, "ReloadConfig"));
 

@@ -25,6 +25,7 @@ namespace ManageableServicesConsole.Views
             base.OnInitialize(status);
 
             // Define actions pane items for this view
+            ScopeNode.ActionsPaneItems.Clear(); // shown again on each selection: add its actions once
             ScopeNode.ActionsPaneItems.Add(new Action("Save rules", "Save rules to repository", 0, "SaveRules"));
             ScopeNode.ActionsPaneItems.Add(new Action("Reload rules", "Reload rules from repository", 0, "ReloadRules"));
 

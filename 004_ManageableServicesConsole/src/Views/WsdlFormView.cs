@@ -20,6 +20,7 @@ namespace ManageableServicesConsole.Views
         protected override void OnInitialize(AsyncStatus status)
         {
             base.OnInitialize(status);
+            ScopeNode.ActionsPaneItems.Clear(); // shown again on each selection: add its actions once
             ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Save wsdl", "Save wsdl to repository", 0, "SaveWsdl"));
             ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Reload wsdl", "Reload wsdl from repository", 0, "ReloadWsdl"));
             selectionControl = (WsdlControl)Control;

@@ -29,6 +29,7 @@ namespace ManageableServicesConsole.Views
             base.OnInitialize(status);
 
             // Add more action item(s) for this view
+            ScopeNode.ActionsPaneItems.Clear(); // shown again on each selection: add its actions once
             this.ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Save xoml", "Save xoml workflow", 0, "SaveXoml"));
             this.ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Reload xoml", "Reload xoml workflow", 0, "ReloadXoml"));
             this.ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Validate xoml", "Validate xoml workflow", 0, "ValidateXoml"));

@@ -25,6 +25,7 @@ namespace ManageableServicesConsole.Views
             base.OnInitialize(status);
 
             #region Actions pane
+            ScopeNode.ActionsPaneItems.Clear(); // shown again on each selection: add its actions once
             this.ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Save xslt", "Save xslt to repository", 0, "SaveXslt"));
             this.ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Reload xslt", "Reload xslt from repository", 0, "ReloadXslt"));
             this.ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Validate xslt", "Validate xslt resource", 0, "ValidateXslt"));
