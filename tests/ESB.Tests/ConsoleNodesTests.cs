@@ -27,6 +27,8 @@ namespace ESB.Tests
 
         public ConsoleNodesTests()
         {
+            // an earlier test on this thread (not the console) can leave an ambient transaction; the console starts without
+            System.Transactions.Transaction.Current = null;
             snapIn = new LocalRepositorySnapIn("Data Source=" + folder + ";Initial Catalog=LocalRepository");
             repository = snapIn.Repository;
         }

@@ -28,6 +28,8 @@ namespace ESB.Tests
 
         public ConsoleViewsTests()
         {
+            // an earlier test on this thread (not the console) can leave an ambient transaction; the console starts without
+            System.Transactions.Transaction.Current = null;
             snapIn = new LocalRepositorySnapIn("Data Source=" + folder + ";Initial Catalog=LocalRepository");
             repository = snapIn.Repository;
         }
@@ -42,7 +44,7 @@ namespace ESB.Tests
         // Runs an action of the console; each modal dialog it opens goes to the handler, else is answered with the button.
         private T Answer<T>(DialogResult answer, Func<T> run, Func<Form, bool> handler = null)
         {
-            HashSet<Form> handled = new HashSet<Form>();
+            HashSet<Form> handled = new HashSet<Form>(), custom = new HashSet<Form>();
             bool busy = false;
             using (Timer timer = new Timer { Interval = 50 })
             {
@@ -51,10 +53,16 @@ namespace ESB.Tests
                     if (busy) return;
                     busy = true;
                     foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
-                        if (form.Modal && !form.InvokeRequired && handled.Add(form))
+                        if (form.Modal && !form.InvokeRequired)
                         {
-                            boxes.Add(form.Text);
-                            if (handler == null || !handler(form))
+                            // a box is answered on every tick until it closes: one answered before its loop began stays open
+                            if (handled.Add(form))
+                            {
+                                boxes.Add(form.Text);
+                                if (handler != null && handler(form))
+                                    custom.Add(form);
+                            }
+                            if (!custom.Contains(form))
                                 form.DialogResult = answer;
                         }
                     busy = false;

@@ -16,6 +16,9 @@ using System.Workflow.ComponentModel;
 using System.Workflow.Runtime;
 using Xunit;
 
+// WinForms under Mono runs its message loops safely on one thread at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ESB.Tests
 {
     public class EchoService : IGenericContract
