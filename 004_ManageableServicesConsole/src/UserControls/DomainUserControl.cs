@@ -136,7 +136,6 @@ namespace ManageableServicesConsole.UserControls
 
                     repository.SubmitChanges();
                     scope.Complete();
-                    _domainId = domainId;
                 }
             }
             catch (Exception ex)
