@@ -128,7 +128,7 @@ namespace ManageableServicesConsole.Views
             try
             {
                 Service service = GetService();
-                Show(XConfigHelper.GetService(service.config, service.name));
+                Show(service.config == null ? XElement.Parse(string.Format(Templates.EmptyService, service.name)) : XConfigHelper.GetService(service.config, service.name));
             }
             catch (Exception ex)
             {
@@ -181,7 +181,7 @@ namespace ManageableServicesConsole.Views
             try
             {
                 Service service = GetService();
-                Show(XConfigHelper.GetClient(service.config, false) ?? XElement.Parse(Templates.EmptyClient));
+                Show((service.config == null ? null : XConfigHelper.GetClient(service.config, false)) ?? XElement.Parse(Templates.EmptyClient));
             }
             catch (Exception ex)
             {

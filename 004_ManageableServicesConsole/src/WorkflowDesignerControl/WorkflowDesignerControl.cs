@@ -57,7 +57,7 @@ namespace WorkflowDesignerControl
             surface.BeginLoad(loader);
             IDesignerHost host = Host;
             IRootDesigner designer = host == null || host.RootComponent == null ? null : host.GetDesigner(host.RootComponent) as IRootDesigner;
-            if (designer != null)
+            if (designer is SequentialWorkflowRootDesigner) // a root that is no workflow has no view here; Validate reports it
             {
                 Control workflowView = (Control)designer.GetView(ViewTechnology.Default);
                 workflowView.Dock = DockStyle.Fill;
