@@ -75,6 +75,15 @@ namespace Microsoft.ManagementConsole
             IsCompleted = true;
             return this;
         }
+
+        /// <summary>Runs a handler with a new status, then completes it and checks the selection.</summary>
+        internal static SyncStatus Run(SnapIn snapIn, System.Action<SyncStatus> handler)
+        {
+            SyncStatus status = new SyncStatus(snapIn);
+            handler(status);
+            status.Finish().CheckSelection();
+            return status;
+        }
     }
 
     public class AsyncStatus : Status
@@ -113,6 +122,15 @@ namespace Microsoft.ManagementConsole
             if (!IsManualCompletion && !IsCompleted) IsCompleted = true;
             else if (!IsCompleted) Text = (Text == null ? "" : Text + " ") + "(not completed)";
             return this;
+        }
+
+        /// <summary>Runs a handler with a new status, then finishes it and checks the selection.</summary>
+        internal static AsyncStatus Run(SnapIn snapIn, System.Action<AsyncStatus> handler)
+        {
+            AsyncStatus status = new AsyncStatus(snapIn);
+            handler(status);
+            status.Finish().CheckSelection();
+            return status;
         }
     }
 }

@@ -89,28 +89,19 @@ namespace Microsoft.ManagementConsole
         /// <summary>Runs an action of this node's ActionsPaneItems.</summary>
         public AsyncStatus InvokeAction(Action action)
         {
-            AsyncStatus status = new AsyncStatus(SnapIn);
-            OnAction(action, status);
-            status.Finish().CheckSelection();
-            return status;
+            return AsyncStatus.Run(SnapIn, status => OnAction(action, status));
         }
 
         /// <summary>The Refresh verb.</summary>
         public AsyncStatus InvokeRefresh()
         {
-            AsyncStatus status = new AsyncStatus(SnapIn);
-            OnRefresh(status);
-            status.Finish().CheckSelection();
-            return status;
+            return AsyncStatus.Run(SnapIn, status => OnRefresh(status));
         }
 
         /// <summary>The Delete verb.</summary>
         public SyncStatus InvokeDelete()
         {
-            SyncStatus status = new SyncStatus(SnapIn);
-            OnDelete(status);
-            status.Finish().CheckSelection();
-            return status;
+            return SyncStatus.Run(SnapIn, status => OnDelete(status));
         }
     }
 

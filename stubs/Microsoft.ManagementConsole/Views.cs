@@ -127,37 +127,25 @@ namespace Microsoft.ManagementConsole
         /// <summary>Runs an action of this view's ActionsPaneItems.</summary>
         public AsyncStatus InvokeAction(Action action)
         {
-            AsyncStatus status = new AsyncStatus(SnapIn);
-            OnAction(action, status);
-            status.Finish().CheckSelection();
-            return status;
+            return AsyncStatus.Run(SnapIn, status => OnAction(action, status));
         }
 
         /// <summary>Runs an action of SelectionData.ActionsPaneItems.</summary>
         public AsyncStatus InvokeSelectionAction(Action action)
         {
-            AsyncStatus status = new AsyncStatus(SnapIn);
-            OnSelectionAction(action, status);
-            status.Finish().CheckSelection();
-            return status;
+            return AsyncStatus.Run(SnapIn, status => OnSelectionAction(action, status));
         }
 
         /// <summary>The Refresh verb of the selection (SelectionData.EnabledStandardVerbs).</summary>
         public AsyncStatus InvokeRefresh()
         {
-            AsyncStatus status = new AsyncStatus(SnapIn);
-            OnRefresh(status);
-            status.Finish().CheckSelection();
-            return status;
+            return AsyncStatus.Run(SnapIn, status => OnRefresh(status));
         }
 
         /// <summary>The Delete verb of the selection (SelectionData.EnabledStandardVerbs).</summary>
         public SyncStatus InvokeDelete()
         {
-            SyncStatus status = new SyncStatus(SnapIn);
-            OnDelete(status);
-            status.Finish().CheckSelection();
-            return status;
+            return SyncStatus.Run(SnapIn, status => OnDelete(status));
         }
     }
 

@@ -18,45 +18,8 @@ namespace ESB.Tests
     // The console's scope nodes and list views, driven through the MMC stand-in's entry points as its window does,
     // on a repository folder of their own that the snap-in seeds.
     [Collection("Console")]
-    public class ConsoleNodesTests : IDisposable
+    public class ConsoleNodesTests : ConsoleTestBase
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "esb-console-" + Guid.NewGuid().ToString("N"));
-        private readonly LocalRepositorySnapIn snapIn;
-        private readonly RepositoryDataContext repository;
-        private readonly List<string> boxes = new List<string>(); // the captions of the message boxes answered
-
-        public ConsoleNodesTests()
-        {
-            // an earlier test on this thread (not the console) can leave an ambient transaction; the console starts without
-            System.Transactions.Transaction.Current = null;
-            snapIn = new LocalRepositorySnapIn("Data Source=" + folder + ";Initial Catalog=LocalRepository");
-            repository = snapIn.Repository;
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
-
-        // Runs an action of the console, answering the message boxes it shows with the given button.
-        private T Answer<T>(DialogResult answer, Func<T> run)
-        {
-            using (Timer timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
-                        if (form.Modal)
-                        {
-                            boxes.Add(form.Text);
-                            form.DialogResult = answer;
-                        }
-                };
-                timer.Start();
-                return run();
-            }
-        }
-
         private T Node<T>(string name) where T : ScopeNode
         {
             return snapIn.RootNode.Children.OfType<T>().Single(n => name == null || n.DisplayName == name);

@@ -19,58 +19,9 @@ namespace ESB.Tests
     // The console's form views, controls and wizard, driven as its window does (select a node, show a view, fill the
     // control, run the node's or view's action) on a repository folder of their own that the snap-in seeds.
     [Collection("Console")] // one console test at a time: their dialogs share the process's open forms
-    public class ConsoleViewsTests : IDisposable
+    public class ConsoleViewsTests : ConsoleTestBase
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "esb-views-" + Guid.NewGuid().ToString("N"));
-        private readonly LocalRepositorySnapIn snapIn;
-        private readonly RepositoryDataContext repository;
-        private readonly List<string> boxes = new List<string>(); // the captions of the modal dialogs answered
-
-        public ConsoleViewsTests()
-        {
-            // an earlier test on this thread (not the console) can leave an ambient transaction; the console starts without
-            System.Transactions.Transaction.Current = null;
-            snapIn = new LocalRepositorySnapIn("Data Source=" + folder + ";Initial Catalog=LocalRepository");
-            repository = snapIn.Repository;
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
-
         #region Helpers
-
-        // Runs an action of the console; each modal dialog it opens goes to the handler, else is answered with the button.
-        private T Answer<T>(DialogResult answer, Func<T> run, Func<Form, bool> handler = null)
-        {
-            HashSet<Form> handled = new HashSet<Form>(), custom = new HashSet<Form>();
-            bool busy = false;
-            using (Timer timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    if (busy) return;
-                    busy = true;
-                    foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
-                        if (form.Modal && !form.InvokeRequired)
-                        {
-                            // a box is answered on every tick until it closes: one answered before its loop began stays open
-                            if (handled.Add(form))
-                            {
-                                boxes.Add(form.Text);
-                                if (handler != null && handler(form))
-                                    custom.Add(form);
-                            }
-                            if (!custom.Contains(form))
-                                form.DialogResult = answer;
-                        }
-                    busy = false;
-                };
-                timer.Start();
-                return run();
-            }
-        }
 
         // The wizard's part in the dialog handler: fill it and finish.
         private static Func<Form, bool> Wizard(System.Action<Form> fill)

@@ -17,49 +17,13 @@ namespace ESB.Tests
 {
     // The console's workflow, rules and mediator designer views, driven as its window does on a repository folder of their own.
     [Collection("Console")]
-    public class ConsoleWorkflowTests : IDisposable
+    public class ConsoleWorkflowTests : ConsoleTestBase
     {
         private const string Namespaces = "xmlns='http://schemas.microsoft.com/winfx/2006/xaml/workflow' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' xmlns:ns0='clr-namespace:MediatorActivityLibrary;Assembly=ESB.MediatorActivityLibrary'";
         private const string Mediators = "<mediators><add name='greet'><xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:param name='who'/>"
             + "<xsl:template match='/'><hello><xsl:value-of select='$who'/></hello></xsl:template></xsl:stylesheet></add></mediators>";
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "esb-workflow-" + Guid.NewGuid().ToString("N"));
-        private readonly LocalRepositorySnapIn snapIn;
-        private readonly RepositoryDataContext repository;
-        private readonly List<string> boxes = new List<string>(); // the captions of the message boxes answered
-
-        public ConsoleWorkflowTests()
-        {
-            // an earlier test on this thread (not the console) can leave an ambient transaction; the console starts without
-            System.Transactions.Transaction.Current = null;
-            snapIn = new LocalRepositorySnapIn("Data Source=" + folder + ";Initial Catalog=LocalRepository");
-            repository = snapIn.Repository;
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
-        }
 
         #region Helpers
-
-        // Runs an action of the console, answering the message boxes it shows with the given button (as ConsoleNodesTests).
-        private T Answer<T>(DialogResult answer, Func<T> run)
-        {
-            using (Timer timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToArray())
-                        if (form.Modal)
-                        {
-                            boxes.Add(form.Text);
-                            form.DialogResult = answer;
-                        }
-                };
-                timer.Start();
-                return run();
-            }
-        }
 
         private static string Xoml(string root, string version, string body)
         {
