@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Transactions;
 using System.Windows.Forms;
 using ManageableServicesConsole;
 
@@ -14,17 +15,21 @@ namespace ESB.Tests
         protected readonly LocalRepositorySnapIn snapIn;
         protected readonly RepositoryDataContext repository;
         protected readonly List<string> boxes = new List<string>(); // the captions of the modal dialogs answered
+        private readonly TransactionScope noTransaction;
 
         protected ConsoleTestBase()
         {
-            // an earlier test on this thread (not the console) can leave an ambient transaction; the console starts without
-            System.Transactions.Transaction.Current = null;
+            // Mono's help-page listener of a ServiceHost with an http base address leaves a TransactionScope open on the
+            // thread that opened the host, and its Transaction.Current setter throws once the host completed it: the console
+            // starts under a scope without a transaction, which fails the test if the console leaves a scope of its own open
+            noTransaction = new TransactionScope(TransactionScopeOption.Suppress);
             snapIn = new LocalRepositorySnapIn("Data Source=" + folder + ";Initial Catalog=LocalRepository");
             repository = snapIn.Repository;
         }
 
         public void Dispose()
         {
+            noTransaction.Dispose();
             Directory.Delete(folder, true);
         }
 

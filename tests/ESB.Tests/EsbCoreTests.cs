@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Configuration;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -92,11 +90,7 @@ namespace ESB.Tests
     {
         static Uri FreeAddress()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return new Uri("http://127.0.0.1:" + port + "/esb/");
+            return new Uri("http://127.0.0.1:" + LocalRepositoryServiceTests.FreePort() + "/esb/");
         }
 
         static string Call(Uri address, string text, params IEndpointBehavior[] behaviors)

@@ -55,7 +55,8 @@ namespace ESB.Tests
                 .Save(Path.Combine(folder, database + ".xml"));
         }
 
-        private static int FreePort()
+        // a port that the system gives free, none that another socket of this run may hold
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

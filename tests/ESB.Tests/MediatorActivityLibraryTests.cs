@@ -79,7 +79,7 @@ namespace ESB.Tests
                 + "<w:ReceiveActivity.ParameterBindings><WorkflowParameterBinding ParameterName='(ReturnValue)' Value='{ActivityBind Flow,Path=MessageResponse}' />"
                 + "<WorkflowParameterBinding ParameterName='message'><WorkflowParameterBinding.Value><ActivityBind Name='Flow' Path='MessageRequest' /></WorkflowParameterBinding.Value></WorkflowParameterBinding></w:ReceiveActivity.ParameterBindings>"
                 + CreateGreeting + "</w:ReceiveActivity>", "Topic='orders' Version='2.0' ContextForward='ReceiveOnly'");
-            Uri address = new Uri("http://127.0.0.1:" + new Random().Next(20000, 30000) + "/flow");
+            Uri address = new Uri("http://127.0.0.1:" + LocalRepositoryServiceTests.FreePort() + "/flow");
             var host = ServiceHostActivator.Activate(new WorkflowServiceHost(XmlReader.Create(new StringReader(xoml))), new ServiceConfigData { Name = "Flow", Xslt = Mediators });
             host.AddServiceEndpoint("ESB.IGenericContract", new BasicHttpBinding(), address);
             host.Open();

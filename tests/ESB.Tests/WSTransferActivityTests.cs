@@ -62,7 +62,7 @@ namespace ESB.Tests
         /// <summary>Hosts the XOML, sends the request, returns the reply's body (or null) and action.</summary>
         static XElement Send(Message request, out string action, Loader loader = null, ServiceConfigData config = null)
         {
-            Uri address = new Uri("http://127.0.0.1:" + new Random().Next(30000, 40000) + "/transfer");
+            Uri address = new Uri("http://127.0.0.1:" + LocalRepositoryServiceTests.FreePort() + "/transfer");
             var host = ServiceHostActivator.Activate(new WorkflowServiceHost(XmlReader.Create(new StringReader(Xoml))), config ?? new ServiceConfigData { Name = "Transfer" });
             var runtime = new WorkflowRuntimeBehavior();
             runtime.WorkflowRuntime.AddService(loader ?? new Loader());
