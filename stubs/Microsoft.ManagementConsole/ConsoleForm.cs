@@ -249,7 +249,8 @@ namespace Microsoft.ManagementConsole
             list.Items.Clear();
             list.Columns.Clear();
             foreach (MmcListViewColumn column in view.Columns) list.Columns.Add(column.Title ?? "", column.Width);
-            list.View = view.Mode == MmcListViewMode.LargeIcon ? System.Windows.Forms.View.LargeIcon : System.Windows.Forms.View.Details;
+            // Every mode shows the columns: the window has no View menu to switch a large-icon list to details.
+            list.View = System.Windows.Forms.View.Details;
             list.MultiSelect = (view.Options & MmcListViewOptions.SingleSelect) == 0;
             if ((view.Options & MmcListViewOptions.ExcludeScopeNodes) == 0)
                 foreach (ScopeNode child in view.ScopeNode.Children)

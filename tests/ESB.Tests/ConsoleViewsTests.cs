@@ -201,7 +201,7 @@ namespace ESB.Tests
         public void DomainsOfAnApplicationVersionListShowSelectedAndChangePriority()
         {
             Domain a = AddDomain("A", "1.0"), b = AddDomain("B", "1.0");
-            AddApplication("Web", "1.0", false, a, b);
+            AddApplication("Web", "1.0", true, a, b); // IIS-hosted: the version's config node comes before its domains
             ApplicationVersionNode version = (ApplicationVersionNode)Walk(Node<ApplicationsNode>(), "Web", "1.0");
             snapIn.SelectScopeNode(version);
             DomainsListView list = Assert.IsType<DomainsListView>(snapIn.CurrentView);
@@ -211,13 +211,15 @@ namespace ESB.Tests
             list.InvokeSelectionAction(list.SelectionData.ActionsPaneItems.OfType<Action>().Single(x => (string)x.Tag == "ShowSelected"));
             DomainVersionNode node = Assert.IsType<DomainVersionNode>(snapIn.SelectedScopeNode);
             Assert.Equal(b.id.ToString(), node.DomainId);
+            Assert.DoesNotContain(node.ActionsPaneItems.OfType<Action>(), x => (string)x.Tag == "PriorityDownDomain"); // the last
 
             node.InvokeAction(Act(node, "PriorityUpDomain"));
             Assert.Equal(new Guid?[] { b.id, a.id }, Fresh().GroupOfDomains.OrderBy(g => g.priority).Select(g => g.domainId).ToArray());
-            Assert.Equal(new[] { "B (1.0)", "A (1.0)" }, version.Children.Select(n => n.DisplayName));
+            Assert.Equal(new[] { "config", "B (1.0)", "A (1.0)" }, version.Children.Select(n => n.DisplayName));
 
-            ScopeNode first = version.Children[0];
+            ScopeNode first = version.Children[1];
             first.Expand();
+            Assert.DoesNotContain(first.ActionsPaneItems.OfType<Action>(), x => (string)x.Tag == "PriorityUpDomain");
             first.InvokeAction(Act(first, "PriorityDownDomain"));
             Assert.Equal(new Guid?[] { a.id, b.id }, Fresh().GroupOfDomains.OrderBy(g => g.priority).Select(g => g.domainId).ToArray());
         }

@@ -54,18 +54,20 @@ namespace ManageableServicesConsole.ApplicationModel
 
         override protected void OnExpand(AsyncStatus status)
         {
-            // The actions are rebuilt on every expand from this node's position in the parent's
-            // Children, e.g. with three siblings the first gets only Priority Down, the middle one
-            // both, and the last only Priority Up.
+            // The actions are rebuilt on every expand from this node's position among the parent's
+            // domain children (an IIS-hosted version's config node is not counted), e.g. with three
+            // domains the first gets only Priority Down, the middle one both, and the last only
+            // Priority Up.
             if (this.Parent != null && this.Parent is ApplicationVersionNode)
             {
                 this.ActionsPaneItems.Clear();
-                int indx = this.Parent.Children.IndexOf(this);
+                var domains = this.Parent.Children.OfType<DomainVersionNode>().ToList();
+                int indx = domains.IndexOf(this);
                 if (indx > 0)
                 {
                     this.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Priority Up", "Change a runtime priority in order of creating domain", 0, "PriorityUpDomain"));
                 }
-                if (indx < Parent.Children.Count - 1)
+                if (indx < domains.Count - 1)
                 {
                     this.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Priority Down", "Change a runtime priority in order of creating domain", 0, "PriorityDownDomain"));
                 }
