@@ -1,4 +1,5 @@
 using System;
+using System.ServiceModel;
 using System.ServiceModel.Channels;
 
 namespace ESB
@@ -22,7 +23,7 @@ namespace ESB
     public static class MessageVersionCreator
     {
         /// <summary>
-        /// Gives the MessageVersion of a mode; Null gives null.
+        /// Gives the MessageVersion of a mode; Null gives the version of the incoming message.
         /// </summary>
         public static MessageVersion Create(MessageVersionModes mode)
         {
@@ -36,7 +37,7 @@ namespace ESB
                 case MessageVersionModes.Soap12: return MessageVersion.Soap12;
                 case MessageVersionModes.Soap12WSAddressing10: return MessageVersion.Soap12WSAddressing10;
                 case MessageVersionModes.Soap12WSAddressingAugust2004: return MessageVersion.Soap12WSAddressingAugust2004;
-                default: return null;
+                default: return OperationContext.Current.IncomingMessageVersion;
             }
         }
     }

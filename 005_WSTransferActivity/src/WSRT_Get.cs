@@ -168,13 +168,10 @@ namespace WSTransferActivity
 				ResourceDescriptor = OperationContext.Current.IncomingMessageHeaders.GetHeader<WSTransfer.ResourceDescriptor>(headerIndex);
 				}
 
-
-			Results.Add(new WSTransfer.Result("123455555555555"));
-			Results.Add(new WSTransfer.Result(Guid.NewGuid()));
-			
-
-			ActivityExecutionStatus status = base.Execute(executionContext);
-
+			return base.Execute(executionContext);
+			}
+		protected override void OnSequenceComplete(ActivityExecutionContext executionContext)
+			{
 			GetResult result = new GetResult(Results);
 
 			this.GetResponse = new GetResponse(GetRequest.IsResourceTransfer);
@@ -185,7 +182,6 @@ namespace WSTransferActivity
 				{
 				MessageResponse = GetResponse.CreateMessage();
 				}
-			return status;
 			}
         #region Component Designer generated code
         [System.Diagnostics.DebuggerNonUserCode]

@@ -78,7 +78,7 @@ namespace ESB.Tests
                 + "<w:ReceiveActivity.ServiceOperationInfo><w:TypedOperationInfo Name='ProcessMessage' ContractType='{x:Type p:IGenericContract}' xmlns:p='clr-namespace:ESB;Assembly=ESB.Contracts' /></w:ReceiveActivity.ServiceOperationInfo>"
                 + "<w:ReceiveActivity.ParameterBindings><WorkflowParameterBinding ParameterName='(ReturnValue)' Value='{ActivityBind Flow,Path=MessageResponse}' />"
                 + "<WorkflowParameterBinding ParameterName='message'><WorkflowParameterBinding.Value><ActivityBind Name='Flow' Path='MessageRequest' /></WorkflowParameterBinding.Value></WorkflowParameterBinding></w:ReceiveActivity.ParameterBindings>"
-                + CreateGreeting + "</w:ReceiveActivity>", "Topic='orders' Version='2.0' ContextForward='ReceiveOnly'");
+                + CreateGreeting.Replace("'Soap11'", "'Null'") + "</w:ReceiveActivity>", "Topic='orders' Version='2.0' ContextForward='ReceiveOnly'");
             Uri address = new Uri("http://127.0.0.1:" + new Random().Next(20000, 30000) + "/flow");
             var host = ServiceHostActivator.Activate(new WorkflowServiceHost(XmlReader.Create(new StringReader(xoml))), new ServiceConfigData { Name = "Flow", Xslt = Mediators });
             host.AddServiceEndpoint("ESB.IGenericContract", new BasicHttpBinding(), address);

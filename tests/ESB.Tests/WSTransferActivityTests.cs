@@ -157,15 +157,25 @@ namespace ESB.Tests
         public void GetAnswersTheFirstResultOrAllForAResourceTransfer()
         {
             string action;
-            XElement first = Send(Request(Wxf + "/Get"), out action);
+            XElement first = Send(Request(Wxf + "/Get"), out action, Set<WSRT_Get>("get", a => a.Activities.Add(new AddResult())));
             Assert.Equal(Wxf + "/GetResponse", action);
-            Assert.Equal("123455555555555", first.Value);
+            Assert.Equal("<order>42</order>", first.ToString());
 
-            var loader = Set<WSRT_Get>("get", a => a.SupportedDialects = new List<string> { XPathDialect });
+            var loader = Set<WSRT_Get>("get", a => { a.SupportedDialects = new List<string> { XPathDialect }; a.Activities.Add(new AddResult()); a.Activities.Add(new AddResult()); });
             XElement all = Send(Request(Wxf + "/Get", new XElement(RtNs + "Get", new XAttribute("Dialect", XPathDialect), new XElement(RtNs + "Expression", "/order")), true), loader);
             Assert.Equal(RtNs + "GetResponse", all.Name);
             Assert.Equal(2, all.Elements(RtNs + "Result").Count());
-            Assert.Equal("123455555555555", all.Elements(RtNs + "Result").First().Value);
+            Assert.Equal("42", all.Elements(RtNs + "Result").First().Value);
+        }
+
+        /// <summary>A child of WSRT_Get that adds a result.</summary>
+        class AddResult : Activity
+        {
+            protected override ActivityExecutionStatus Execute(ActivityExecutionContext executionContext)
+            {
+                ((WSRT_Get)Parent).Results.Add(new WSTransfer.Result(new XElement("order", 42)));
+                return ActivityExecutionStatus.Closed;
+            }
         }
 
         [Fact]
