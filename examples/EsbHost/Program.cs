@@ -2,7 +2,8 @@
  * Example host: does the host's part for one ESB service. It builds the ServiceHost from app.config
  * (address on 127.0.0.1, the ESB behavior extensions), hosts it for its ServiceConfigData with
  * ServiceHostActivator, adds the service-side tracing, opens the XOML workflow service of
- * Mediation/ and the WS-Transfer one of Transfer/, and prints what the behaviors trace until Enter is pressed.
+ * Mediation/ and the WS-Transfer one of Transfer/, traces the errors of all three with
+ * ServiceTraceErrorHandler, and prints what the behaviors trace until Enter is pressed.
  */
 using System;
 using System.ServiceModel;
@@ -51,6 +52,9 @@ namespace EsbHost
             host.Open();
             ServiceHostBase mediation = EsbHost.Mediation.MediationService.Open();
             ServiceHostBase transfer = EsbHost.Transfer.TransferService.Open();
+            foreach (ServiceHostBase opened in new ServiceHostBase[] { host, mediation, transfer })
+                foreach (ChannelDispatcher cd in opened.ChannelDispatchers)
+                    cd.ErrorHandlers.Add(new ServiceTraceErrorHandler());
 
             foreach (ChannelDispatcher cd in host.ChannelDispatchers)
                 foreach (EndpointDispatcher ed in cd.Endpoints)

@@ -75,7 +75,7 @@ namespace System.Workflow.Runtime
 
         public WorkflowInstance CreateWorkflow(Type workflowType, Dictionary<string, object> namedArgumentValues)
         {
-            return new WorkflowInstance(this, Loader.CreateInstance(workflowType), namedArgumentValues);
+            return new WorkflowInstance(this, Loader.CreateInstance(workflowType), namedArgumentValues, Guid.NewGuid());
         }
 
         public WorkflowInstance CreateWorkflow(XmlReader workflowDefinitionReader)
@@ -85,7 +85,12 @@ namespace System.Workflow.Runtime
 
         public WorkflowInstance CreateWorkflow(XmlReader workflowDefinitionReader, XmlReader rulesReader, Dictionary<string, object> namedArgumentValues)
         {
-            return new WorkflowInstance(this, Loader.CreateInstance(workflowDefinitionReader, rulesReader), namedArgumentValues);
+            return CreateWorkflow(workflowDefinitionReader, rulesReader, namedArgumentValues, Guid.NewGuid());
+        }
+
+        public WorkflowInstance CreateWorkflow(XmlReader workflowDefinitionReader, XmlReader rulesReader, Dictionary<string, object> namedArgumentValues, Guid instanceId)
+        {
+            return new WorkflowInstance(this, Loader.CreateInstance(workflowDefinitionReader, rulesReader), namedArgumentValues, instanceId);
         }
 
         internal void OnCompleted(WorkflowCompletedEventArgs e)
@@ -106,11 +111,11 @@ namespace System.Workflow.Runtime
         private readonly Activity _workflow;
         private readonly WorkflowExecutor _executor;
 
-        internal WorkflowInstance(WorkflowRuntime runtime, Activity workflow, Dictionary<string, object> namedArgumentValues)
+        internal WorkflowInstance(WorkflowRuntime runtime, Activity workflow, Dictionary<string, object> namedArgumentValues, Guid instanceId)
         {
             WorkflowRuntime = runtime;
             _workflow = workflow;
-            InstanceId = Guid.NewGuid();
+            InstanceId = instanceId;
             foreach (var argument in namedArgumentValues ?? new Dictionary<string, object>())
             {
                 PropertyInfo property = workflow.GetType().GetProperty(argument.Key);

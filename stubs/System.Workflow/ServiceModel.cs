@@ -10,6 +10,7 @@ using System.Collections.Specialized;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -71,13 +72,14 @@ namespace System.ServiceModel
             return description;
         }
 
-        /// <summary>Mono looks the service element up by the service type: look it up by the configuration name.</summary>
+        /// <summary>Mono looks the service element up by the service type: look it up by the configuration name,
+        /// before Mono adds its default behaviors, which would keep the configured ones (serviceDebug) out.</summary>
         protected override void ApplyConfiguration()
         {
-            base.ApplyConfiguration();
             ServicesSection services = ConfigurationManager.GetSection("system.serviceModel/services") as ServicesSection;
-            if (Description.Endpoints.Count == 0 && services != null && services.Services.ContainsKey(Description.ConfigurationName))
+            if (services != null && services.Services.ContainsKey(Description.ConfigurationName))
                 LoadConfigurationSection(services.Services[Description.ConfigurationName]);
+            base.ApplyConfiguration();
         }
 
         private WorkflowRuntime Runtime
@@ -93,9 +95,9 @@ namespace System.ServiceModel
         }
 
         /// <summary>Creates the workflow through the runtime's loader and runs it for one request.</summary>
-        private object Run(string operation, object[] inputs)
+        private object Run(string operation, object[] inputs, Guid instanceId)
         {
-            WorkflowInstance instance = Runtime.CreateWorkflow(XmlReader.Create(new StringReader(xoml)));
+            WorkflowInstance instance = Runtime.CreateWorkflow(XmlReader.Create(new StringReader(xoml)), null, null, instanceId);
             ReceiveRequest request = new ReceiveRequest { Operation = operation, Inputs = inputs };
             instance.Run(request);
             if (!request.Received)
@@ -103,7 +105,7 @@ namespace System.ServiceModel
             return request.ReturnValue;
         }
 
-        private sealed class WorkflowDispatchBehavior : IServiceBehavior, IInstanceProvider
+        private sealed class WorkflowDispatchBehavior : IServiceBehavior, IInstanceProvider, IInstanceContextInitializer
         {
             private readonly WorkflowServiceHost host;
 
@@ -119,6 +121,7 @@ namespace System.ServiceModel
                     foreach (EndpointDispatcher endpoint in channelDispatcher.Endpoints)
                     {
                         endpoint.DispatchRuntime.InstanceProvider = this;
+                        endpoint.DispatchRuntime.InstanceContextInitializers.Add(this);
                         foreach (DispatchOperation operation in endpoint.DispatchRuntime.Operations)
                             operation.Invoker = new WorkflowOperationInvoker(host, operation.Name);
                     }
@@ -127,6 +130,16 @@ namespace System.ServiceModel
             public object GetInstance(InstanceContext instanceContext) { return host; }
             public object GetInstance(InstanceContext instanceContext, Message message) { return host; }
             public void ReleaseInstance(InstanceContext instanceContext, object instance) { }
+            public void Initialize(InstanceContext instanceContext, Message message) { instanceContext.Extensions.Add(new WorkflowInstanceContext()); }
+        }
+
+        /// <summary>The instance context's one extension; CreateWorkflowMessageInspector sets shouldCreateNew.</summary>
+        private sealed class WorkflowInstanceContext : IExtension<InstanceContext>
+        {
+            internal bool shouldCreateNew;
+
+            public void Attach(InstanceContext owner) { }
+            public void Detach(InstanceContext owner) { }
         }
 
         private sealed class WorkflowOperationInvoker : IOperationInvoker
@@ -144,10 +157,45 @@ namespace System.ServiceModel
             public bool CanCreateInstance { get { return true; } }
             public object[] AllocateInputs() { return new object[host.inputCounts[operation]]; }
 
+            /// <summary>Mono's dispatcher replies with the fault and then calls the error handlers only for a
+            /// TargetInvocationException, which its own invokers throw.</summary>
             public object Invoke(object instance, object[] inputs, out object[] outputs)
             {
                 outputs = new object[0];
-                return host.Run(operation, inputs);
+                try
+                {
+                    return Invoke(inputs, OperationContext.Current);
+                }
+                catch (Exception e)
+                {
+                    throw new TargetInvocationException(e);
+                }
+            }
+
+            /// <summary>
+            /// A request without an instanceId in its context gets a new instance. An instance runs to its end
+            /// within its request, so one that a request names is not running: the request is refused unless
+            /// the instance context was asked to create it (newDurableInstanceIdProperty gives its id).
+            /// The instance's id goes back in the reply's context.
+            /// </summary>
+            private object Invoke(object[] inputs, OperationContext operationContext)
+            {
+                object value;
+                string instanceId = null;
+                if (operationContext.IncomingMessageProperties.TryGetValue(ContextMessageProperty.Name, out value))
+                    ((ContextMessageProperty)value).Context.TryGetValue("instanceId", out instanceId);
+                Guid id = Guid.NewGuid();
+                if (instanceId != null)
+                {
+                    if (!operationContext.InstanceContext.Extensions.Find<WorkflowInstanceContext>().shouldCreateNew)
+                        throw new FaultException(string.Format("No running workflow instance has the instanceId '{0}'", instanceId));
+                    id = (Guid)operationContext.IncomingMessageProperties["newDurableInstanceIdProperty"];
+                }
+                object result = host.Run(operation, inputs, id);
+                ContextMessageProperty context = new ContextMessageProperty();
+                context.Context["instanceId"] = id.ToString();
+                operationContext.OutgoingMessageProperties[ContextMessageProperty.Name] = context;
+                return result;
             }
 
             public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state) { throw new NotSupportedException(); }

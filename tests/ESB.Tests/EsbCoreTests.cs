@@ -11,6 +11,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Text;
 using System.Xml;
+using System.Xml.Linq;
 using System.Xml.Xsl;
 using System.Workflow.ComponentModel;
 using System.Workflow.Runtime;
@@ -55,29 +56,6 @@ namespace ESB.Tests
         }
     }
 
-    /// <summary>
-    /// Plays the context channel: puts an instanceId into the request's context
-    /// </summary>
-    class ContextStampBehavior : IServiceBehavior, IDispatchMessageInspector
-    {
-        public void AddBindingParameters(ServiceDescription d, ServiceHostBase h, System.Collections.ObjectModel.Collection<ServiceEndpoint> e, BindingParameterCollection p) { }
-        public void Validate(ServiceDescription d, ServiceHostBase h) { }
-        public void ApplyDispatchBehavior(ServiceDescription d, ServiceHostBase host)
-        {
-            foreach (ChannelDispatcher cd in host.ChannelDispatchers)
-                foreach (EndpointDispatcher ed in cd.Endpoints)
-                    ed.DispatchRuntime.MessageInspectors.Add(this);
-        }
-        public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
-        {
-            var context = new ContextMessageProperty();
-            context.Context["instanceId"] = Guid.NewGuid().ToString();
-            context.AddOrReplaceInMessage(request);
-            return null;
-        }
-        public void BeforeSendReply(ref Message reply, object correlationState) { }
-    }
-
     class TraceCapture : TraceListener
     {
         readonly StringBuilder _text = new StringBuilder();
@@ -99,14 +77,24 @@ namespace ESB.Tests
             return new Uri("http://127.0.0.1:" + port + "/esb/");
         }
 
-        static string Call(Uri address, string text, params IEndpointBehavior[] behaviors)
+        /// <summary>A request; with an instanceId, its Context header names it</summary>
+        internal static Message Request(string text, string instanceId = null)
+        {
+            const string ns = "http://schemas.microsoft.com/ws/2006/05/context";
+            Message request = Message.CreateMessage(MessageVersion.Soap11, "urn:request", text);
+            if (instanceId != null)
+                request.Headers.Add(MessageHeader.CreateHeader("Context", ns, new XElement(XName.Get("Property", ns), new XAttribute("name", "instanceId"), instanceId)));
+            return request;
+        }
+
+        static string Call(Uri address, Message request, params IEndpointBehavior[] behaviors)
         {
             var factory = new ChannelFactory<IGenericContract>(new BasicHttpBinding(), new EndpointAddress(address));
             foreach (var behavior in behaviors)
                 factory.Endpoint.Behaviors.Add(behavior);
             try
             {
-                return factory.CreateChannel().ProcessMessage(Message.CreateMessage(MessageVersion.Soap11, "urn:request", text)).GetBody<string>();
+                return factory.CreateChannel().ProcessMessage(request).GetBody<string>();
             }
             finally { factory.Abort(); }
         }
@@ -163,9 +151,8 @@ namespace ESB.Tests
         {
             var address = FreeAddress();
             var host = ServiceHostActivator.Activate(new ServiceHost(typeof(TracedService), address), new ServiceConfigData() { Name = "traced" });
-            host.AddServiceEndpoint(typeof(IGenericContract), new BasicHttpBinding(), "one");
-            host.AddServiceEndpoint(typeof(IGenericContract), new BasicHttpBinding(), "two");
-            host.Description.Behaviors.Add(new ContextStampBehavior());
+            host.AddServiceEndpoint(typeof(IGenericContract), new BasicHttpContextBinding(), "one");
+            host.AddServiceEndpoint(typeof(IGenericContract), new BasicHttpContextBinding(), "two");
             host.Description.Behaviors.Add(new TraceContextMessageServiceBehavior());
             var vse = host.Extensions.Find<VirtualServiceExtension>();
             using (var trace = new TraceCapture())
@@ -176,13 +163,13 @@ namespace ESB.Tests
                         ed => Assert.Contains(ed.DispatchRuntime.MessageInspectors, i => i is TraceContextMessageInspector));
 
                     vse.ContextForward = ContextForwardType.None;
-                    Assert.Equal("instanceId", Call(new Uri(address, "one"), "kept"));
+                    Assert.Equal("instanceId", Call(new Uri(address, "one"), Request("kept", "1")));
                     vse.ContextForward = ContextForwardType.ReceiveOnly;
-                    Assert.Equal("none", Call(new Uri(address, "two"), "stripped"));
+                    Assert.Equal("none", Call(new Uri(address, "two"), Request("stripped", "2")));
 
                     Assert.Contains("[: 00000000-0000-0000-0000-000000000000, traced_-] AfterReceiveRequest", trace.Text);
                     Assert.Contains("] BeforeSendReply", trace.Text);
-                    Assert.Contains("ContextMessageProperty has been removed, instanceId = ", trace.Text);
+                    Assert.Contains("ContextMessageProperty has been removed, instanceId = 2", trace.Text);
                 }
                 finally { host.Abort(); }
         }
@@ -201,7 +188,7 @@ namespace ESB.Tests
                     Assert.Equal("orders", invoker.Topic);
 
                     var client = new TraceMessageEndpointBehavior() { ServiceExtension = new VirtualServiceExtension() { Name = "client" } };
-                    Assert.Equal("intercepted:hi", Call(address, "hi", client));
+                    Assert.Equal("intercepted:hi", Call(address, Request("hi"), client));
                     Assert.Contains("client_-] ", trace.Text);
                     Assert.Contains(".BeforeSendRequest", trace.Text);
                     Assert.Contains(".AfterReceiveReply", trace.Text);

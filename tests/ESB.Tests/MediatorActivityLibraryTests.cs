@@ -8,11 +8,13 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
 using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Compiler;
 using System.Workflow.ComponentModel.Design;
 using System.Workflow.Runtime;
 using System.Xml;
+using System.Xml.Linq;
 using MediatorActivityLibrary;
 using Xunit;
 
@@ -71,16 +73,22 @@ namespace ESB.Tests
         const string CreateGreeting = "<m:CreateMessage x:Name='create' MediatorName='greet' MessageOutputVersion='Soap11' MessageOutput='{ActivityBind Flow,Path=MessageResponse}'>"
             + "<m:CreateMessage.Parameters><WorkflowParameterBinding ParameterName='who' Value='world' /></m:CreateMessage.Parameters></m:CreateMessage>";
 
-        [Fact]
-        public void WorkflowServiceRunsTheIntegratorWhichFillsTheServiceAndItsMediatorsAndReplies()
+        /// <summary>The integrator's workflow service: it replies with the greeting</summary>
+        static ServiceHostBase GreetingService(string attributes = "Topic='orders' Version='1.0'")
         {
             string xoml = Xoml("<w:ReceiveActivity x:Name='receive' CanCreateInstance='True'>"
                 + "<w:ReceiveActivity.ServiceOperationInfo><w:TypedOperationInfo Name='ProcessMessage' ContractType='{x:Type p:IGenericContract}' xmlns:p='clr-namespace:ESB;Assembly=ESB.Contracts' /></w:ReceiveActivity.ServiceOperationInfo>"
                 + "<w:ReceiveActivity.ParameterBindings><WorkflowParameterBinding ParameterName='(ReturnValue)' Value='{ActivityBind Flow,Path=MessageResponse}' />"
                 + "<WorkflowParameterBinding ParameterName='message'><WorkflowParameterBinding.Value><ActivityBind Name='Flow' Path='MessageRequest' /></WorkflowParameterBinding.Value></WorkflowParameterBinding></w:ReceiveActivity.ParameterBindings>"
-                + CreateGreeting + "</w:ReceiveActivity>", "Topic='orders' Version='2.0' ContextForward='ReceiveOnly'");
+                + CreateGreeting + "</w:ReceiveActivity>", attributes);
+            return ServiceHostActivator.Activate(new WorkflowServiceHost(XmlReader.Create(new StringReader(xoml))), new ServiceConfigData { Name = "Flow", Xslt = Mediators });
+        }
+
+        [Fact]
+        public void WorkflowServiceRunsTheIntegratorWhichFillsTheServiceAndItsMediatorsAndReplies()
+        {
             Uri address = new Uri("http://127.0.0.1:" + new Random().Next(20000, 30000) + "/flow");
-            var host = ServiceHostActivator.Activate(new WorkflowServiceHost(XmlReader.Create(new StringReader(xoml))), new ServiceConfigData { Name = "Flow", Xslt = Mediators });
+            var host = GreetingService("Topic='orders' Version='2.0' ContextForward='ReceiveOnly'");
             host.AddServiceEndpoint("ESB.IGenericContract", new BasicHttpBinding(), address);
             host.Open();
             try
@@ -97,6 +105,35 @@ namespace ESB.Tests
             finally
             {
                 host.Close();
+            }
+        }
+
+        [Fact]
+        public void CreateWorkflowLetsTheRequestContextNameANewInstanceWhichAServiceWithoutItRefuses()
+        {
+            string id = Guid.NewGuid().ToString();
+            Uri address = new Uri("http://127.0.0.1:" + new Random().Next(20000, 30000) + "/flow/");
+            var host = GreetingService();
+            host.AddServiceEndpoint("ESB.IGenericContract", new BasicHttpContextBinding(), new Uri(address, "create")).Behaviors.Add(new CreateWorkflowEndpointBehavior());
+            var plain = GreetingService();
+            plain.AddServiceEndpoint("ESB.IGenericContract", new BasicHttpContextBinding(), new Uri(address, "plain"));
+            plain.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
+            var factory = new ChannelFactory<IGenericContract>(new BasicHttpBinding());
+            try
+            {
+                host.Open();
+                plain.Open();
+                Message reply = factory.CreateChannel(new EndpointAddress(new Uri(address, "create"))).ProcessMessage(EsbCoreTests.Request("order", id));
+                Assert.Equal(id, host.Extensions.Find<VirtualServiceExtension>().Id.ToString());
+                Assert.Equal(id, XElement.Load(reply.Headers.GetReaderAtHeader(reply.Headers.FindHeader("Context", "http://schemas.microsoft.com/ws/2006/05/context"))).Value);
+                var e = Assert.ThrowsAny<FaultException>(() => factory.CreateChannel(new EndpointAddress(new Uri(address, "plain"))).ProcessMessage(EsbCoreTests.Request("order", id)));
+                Assert.Contains("'" + id + "'", e.Message);
+            }
+            finally
+            {
+                factory.Abort();
+                plain.Abort();
+                host.Abort();
             }
         }
 
