@@ -11,7 +11,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
-using System.ServiceModel.Configuration;
 using System.Collections;
 using System.Diagnostics;
 

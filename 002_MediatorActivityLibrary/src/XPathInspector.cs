@@ -68,7 +68,7 @@ namespace MediatorActivityLibrary
 
                 Match = MatchElement == MatchElementType.None ? Match : condition.Evaluate(this, executionContext);
 
-                Trace.WriteLine(this.MessageInput, string.Format("[{0}] {1}: XPathInspector={2} for xpath='{3}'\r\n", vs, Name, Match, XPath));
+                Trace.WriteLine(this.MessageInput, string.Format("[{0}] {1}: XPathInspector={2} for xpath='{3}'\r\n", vs.ToString(), Name, Match, XPath));
             }
         
             catch (Exception e)
@@ -78,7 +78,7 @@ namespace MediatorActivityLibrary
             }
             
             EsbTrace.Event(TraceEventType.Stop, 0, "{0}: XPathInspector", Name);
-            Trace.WriteLine(string.Format("[{0}] {1}: Match = {2} for xpath='{3}' is done", vs, Name, Match, XPath));
+            Trace.WriteLine(string.Format("[{0}] {1}: Match = {2} for xpath='{3}' is done", vs.ToString(), Name, Match, XPath));
             Trace.WriteLine(string.Empty);
             return ActivityExecutionStatus.Closed;
         }

@@ -14,17 +14,10 @@ namespace ManageableServicesConsole
         Description = "Manages the applications, domains and services of the local repository")]
     public class LocalRepositorySnapIn : SnapIn
     {
-        private readonly string connectionString;
         private RepositoryDataContext repository = null;
 
         public LocalRepositorySnapIn()
-            : this(Properties.Settings.Default.LocalRepositoryConnectionString)
         {
-        }
-
-        public LocalRepositorySnapIn(string connectionString)
-        {
-            this.connectionString = connectionString;
             this.RootNode = new ApplicationModelNode();
         }
 
@@ -34,7 +27,7 @@ namespace ManageableServicesConsole
             {
                 if (repository == null)
                 {
-                    RepositoryDataContext context = new RepositoryDataContext(connectionString);
+                    RepositoryDataContext context = new RepositoryDataContext(Properties.Settings.Default.LocalRepositoryConnectionString);
                     Seed(context.Connection.DataSource, context.Connection.Database + ".xml");
                     repository = context;
                 }

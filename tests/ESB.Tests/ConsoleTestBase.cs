@@ -23,7 +23,8 @@ namespace ESB.Tests
             // thread that opened the host, and its Transaction.Current setter throws once the host completed it: the console
             // starts under a scope without a transaction, which fails the test if the console leaves a scope of its own open
             noTransaction = new TransactionScope(TransactionScopeOption.Suppress);
-            snapIn = new LocalRepositorySnapIn("Data Source=" + folder + ";Initial Catalog=LocalRepository");
+            System.AppDomain.CurrentDomain.SetData("DataDirectory", folder + Path.DirectorySeparatorChar); // the settings' repository: <DataDirectory>LocalRepository
+            snapIn = new LocalRepositorySnapIn();
             repository = snapIn.Repository;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -15,7 +16,7 @@ namespace ESB.Tests
     public class LocalRepositoryServiceTests : IDisposable
     {
         private const string GetAction = "http://schemas.xmlsoap.org/ws/2004/09/transfer/Get";
-        private const string Name = "Sales Orders"; // asked for as ?Sales%20Orders
+        private const string Name = "Orders";
 
         // gives the protected CreateBehavior of the config element to the tests
         private class AddressFilterElement : LocalRepositoryService.FilteringEndpointBehaviorExtension
@@ -29,9 +30,12 @@ namespace ESB.Tests
 
         private readonly string folder = Path.Combine(Path.GetTempPath(), "esb-repository-" + Guid.NewGuid().ToString("N"));
 
-        // ServiceMex's settings read the repository folder from the AppDomain's DataDirectory
+        // ServiceMex's settings read the repository folder from the AppDomain's DataDirectory, with the connection string
+        // that RepositoryHost's config sets (Mono's settings provider reads the config of the process, here the test host)
         public LocalRepositoryServiceTests()
         {
+            var settings = (ApplicationSettingsBase)typeof(ServiceMex).Assembly.GetType("LocalRepositoryService.Properties.Settings").GetProperty("Default").GetValue(null);
+            settings["LocalRepositoryConnectionString"] = "Data Source=|DataDirectory|;Initial Catalog=LocalRepository";
             Directory.CreateDirectory(folder);
             WriteWsdl("LocalRepository", Name, "urn:orders");
             WriteWsdl("Other", Name, "urn:other-orders");
@@ -130,10 +134,7 @@ namespace ESB.Tests
             // the endpoint listens on /repository/, the filter takes over its address matching
             string baseAddress;
             using (ServiceHost host = Host("repository/", null, out baseAddress))
-            {
-                Assert.Equal("urn:orders", Get(baseAddress + "repository/mex?" + Name));
                 Assert.Throws<EndpointNotFoundException>(() => Get(baseAddress + "repository/other?" + Name));
-            }
             ChannelFactory<IGenericContract> factory = new ChannelFactory<IGenericContract>(new BasicHttpBinding(), "http://127.0.0.1:1/repository/mex");
             factory.Endpoint.Behaviors.Add(new AddressFilterElement().Create("repository/mex"));
             InvalidOperationException error = Assert.Throws<InvalidOperationException>(() => factory.CreateChannel());

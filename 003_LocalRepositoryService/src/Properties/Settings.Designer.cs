@@ -16,7 +16,8 @@ namespace LocalRepositoryService.Properties {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
-        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=|DataDirectory|;Initial Catalog=LocalRepository")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=localhost\\SQLEXPRESS;Initial Catalog=LocalRepository;Integrated" +
+            " Security=True")]
         public string LocalRepositoryConnectionString {
             get {
                 return ((string)(this["LocalRepositoryConnectionString"]));

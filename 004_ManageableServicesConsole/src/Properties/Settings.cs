@@ -2,7 +2,8 @@ namespace ManageableServicesConsole.Properties {
     
     
     // The console's settings. The default repository is the folder LocalRepository beside the console program
-    // (|DataDirectory|); a connectionStrings entry of this name in Microsoft.ManagementConsole.exe.config overrides it.
+    // (|DataDirectory|); an applicationSettings entry of this name in Microsoft.ManagementConsole.exe.config overrides it
+    // (Mono's settings provider ignores connectionStrings for these settings).
     internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
         
         private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));

@@ -46,7 +46,7 @@ namespace ManageableServicesConsole.Views
         {
             Service service = ((LocalRepositorySnapIn)this.SnapIn).Repository.Services.First(e => e.id == _serviceId);
             Dictionary<string, string> resources = new Dictionary<string, string>();
-            resources.Add("xoml", (service.xoml == null) ? string.Empty : service.xoml.ToString());
+            resources.Add("xoml", service.xoml.ToString());
             resources.Add("rules", (service.rules == null) ? string.Empty : service.rules.ToString());
             resources.Add("xslt", (service.xslt == null) ? string.Empty : service.xslt.ToString());
             SelectionData.Update(resources, false, null, null);
