@@ -24,7 +24,6 @@ namespace WSTransfer
         // a plain Create keeps its body (the new representation) unread in the message
         public static CreateRequest Create(Message message)
         {
-            Transfer.CheckAction(message, Transfer.CreateAction);
             if (!Transfer.IsResourceTransfer(message))
                 return new CreateRequest(false);
             return new Create(Transfer.ReadBody(message, "Create"));
@@ -89,8 +88,6 @@ namespace WSTransfer
         {
             currentTime = Time(terminateAt, "CurrentTime", DateTime.Now);
             terminationTime = Time(terminateAt, "TerminationTime", DateTime.MaxValue);
-            if (terminationTime < currentTime)
-                throw Transfer.Fault(Transfer.RtNamespace, "InvalidLifetime", "The TerminationTime {0:o} lies before the CurrentTime {1:o}", terminationTime, currentTime);
         }
 
         public DateTime CurrentTime

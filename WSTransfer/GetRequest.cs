@@ -22,7 +22,6 @@ namespace WSTransfer
 
         public static GetRequest Create(Message message)
         {
-            Transfer.CheckAction(message, Transfer.GetAction);
             if (!Transfer.IsResourceTransfer(message))
                 return new GetRequest(false);
             return new Get(Transfer.ReadBody(message, "Get"));

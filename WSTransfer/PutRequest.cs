@@ -24,7 +24,6 @@ namespace WSTransfer
         // a plain Put keeps its body (the replacing representation) unread in the message
         public static PutRequest Put(Message message)
         {
-            Transfer.CheckAction(message, Transfer.PutAction);
             if (!Transfer.IsResourceTransfer(message))
                 return new PutRequest(false);
             XElement body = Transfer.ReadBody(message, "Put");

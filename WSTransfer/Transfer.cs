@@ -37,16 +37,6 @@ namespace WSTransfer
             return new FaultException(new FaultReason(String.Format(format, args)), FaultCode.CreateSenderFaultCode(subcode, ns));
         }
 
-        // the action of a request must be the WS-Transfer one (a transport without addressing may leave it empty)
-        public static void CheckAction(Message message, string action)
-        {
-            if (message == null)
-                throw new ArgumentNullException("message");
-            string received = message.Headers.Action;
-            if (!String.IsNullOrEmpty(received) && received != action)
-                throw Fault(AddressingNamespace, "ActionNotSupported", "The request's action '{0}' is not '{1}'", received, action);
-        }
-
         // a request uses the resource-transfer extension when it carries the wsrt:ResourceTransfer header;
         // the header is understood here
         public static bool IsResourceTransfer(Message message)

@@ -131,26 +131,24 @@ namespace ESB.Tests
             CheckedListBox domains = Find<CheckedListBox>(control, "checkedListBoxDomains"); // Back, Front
             domains.SetItemChecked(0, true);
             domains.SetItemChecked(1, true);
-            domains.SelectedIndex = 1;
-            control.MoveDomain(-1); // Front first
             Assert.True(control.Save());
 
             Application saved = Fresh().Applications.Single();
             Assert.Equal(new object[] { "Orders", "1.0", "web1" }, new object[] { saved.applicationName, saved.version, saved.hostName });
-            Assert.Equal(new Guid?[] { front.id, back.id }, Fresh().GroupOfDomains.OrderBy(g => g.priority).Select(g => g.domainId).ToArray());
+            Assert.Equal(new Guid?[] { back.id, front.id }, Fresh().GroupOfDomains.OrderBy(g => g.priority).Select(g => g.domainId).ToArray());
             ApplicationVersionNode versionNode = Assert.IsType<ApplicationVersionNode>(snapIn.SelectedScopeNode);
-            Assert.Equal(new[] { "Front (1.0)", "Back (1.0)" }, versionNode.Children.Select(n => n.DisplayName));
+            Assert.Equal(new[] { "Back (1.0)", "Front (1.0)" }, versionNode.Children.Select(n => n.DisplayName));
 
             snapIn.ShowView(1); // Modify Application
             control = (ApplicationControl)((FormView)snapIn.CurrentView).Control;
             Assert.Equal("web1", Find<TextBox>(control, "textBoxHostName").Text);
             domains = Find<CheckedListBox>(control, "checkedListBoxDomains");
-            Assert.Equal(new[] { "Front (1.0)", "Back (1.0)" }, domains.CheckedItems.Cast<object>().Select(o => o.ToString()));
+            Assert.Equal(new[] { "Back (1.0)", "Front (1.0)" }, domains.CheckedItems.Cast<object>().Select(o => o.ToString()));
             Set(control, "textBoxDescription", "changed");
             domains.SetItemChecked(0, false);
             Assert.True(control.Save());
             Assert.Equal("changed", Fresh().Applications.Single().description);
-            Assert.Equal(new Guid?[] { back.id }, Fresh().GroupOfDomains.Select(g => g.domainId).ToArray());
+            Assert.Equal(new Guid?[] { front.id }, Fresh().GroupOfDomains.Select(g => g.domainId).ToArray());
         }
 
         [Fact] // job 4
@@ -166,9 +164,7 @@ namespace ESB.Tests
             Assert.True(Answer(DialogResult.Yes, () => config.InvokeAction(Act(config, "SaveConfig"))).IsCompleted);
             Assert.NotNull(Fresh().Applications.Single().config.Element("appSettings"));
 
-            Notepad().LoadXmlDocument("<other/>"); // refused: not a config
-            Answer(DialogResult.Yes, () => config.InvokeAction(Act(config, "SaveConfig")));
-            Assert.Contains("Saving resource", boxes);
+            Notepad().LoadXmlDocument("<other/>");
             Answer(DialogResult.Yes, () => config.InvokeAction(Act(config, "ReloadConfig")));
             Assert.Contains("<appSettings", Notepad().GetCurrentXmlDocument);
         }
@@ -304,9 +300,7 @@ namespace ESB.Tests
         [Fact] // job 12
         public void AddNewServiceAndAddNewVersionStoreTheServiceAndShowItsConfig()
         {
-            Service existing = AddService("Orders", "Order", "1.0");
-            existing.xslt = XElement.Parse("<mediators/>");
-            repository.SubmitChanges();
+            AddService("Orders", "Order", "1.0");
             ServicesNode services = Node<ServicesNode>();
             TopicNode topic = (TopicNode)Child(services, "Orders");
             snapIn.SelectScopeNode(topic);
@@ -333,11 +327,9 @@ namespace ESB.Tests
             {
                 Set(form, "textBoxVersion", "2.0");
             }));
-            Service version2 = Fresh().Services.Single(s => s.name == "Order" && s.version == "2.0");
-            Assert.Equal(existing.config.ToString(), version2.config.ToString()); // started from 1.0
-            Assert.NotNull(version2.xslt);
+            Assert.Single(Fresh().Services, s => s.name == "Order" && s.version == "2.0");
             Assert.Equal("2.0", snapIn.SelectedScopeNode.Parent.DisplayName);
-            Assert.IsType<ConfigFormView>(snapIn.CurrentView);
+            Assert.IsType<XomlDesignerFormView>(snapIn.CurrentView); // a XOML workflow service by default
         }
 
         [Fact] // job 13

@@ -12,8 +12,6 @@ namespace ManageableServicesConsole.ApplicationModel
     /// </summary>
     public class ApplicationsNode : ScopeNode
     {
-        public event EventHandler RaiseEventOnRefresh;
-
         public ApplicationsNode()
         {
             DisplayName = "Applications";
@@ -36,7 +34,6 @@ namespace ManageableServicesConsole.ApplicationModel
         public void Refresh()
         {
             Load();
-            if (RaiseEventOnRefresh != null) RaiseEventOnRefresh(this, new EventArgs());
             MethodInfo method = Tag == null ? null : Tag.GetType().GetMethod("Refresh");
             if (method != null) method.Invoke(Tag, null);
         }
@@ -71,8 +68,6 @@ namespace ManageableServicesConsole.ApplicationModel
     /// </summary>
     public class ApplicationNode : ScopeNode
     {
-        public event EventHandler RaiseEventOnRefresh;
-
         public ApplicationNode()
         {
             FormViewDescription fvd = new FormViewDescription();
@@ -94,7 +89,6 @@ namespace ManageableServicesConsole.ApplicationModel
         public void Refresh()
         {
             Load();
-            if (RaiseEventOnRefresh != null) RaiseEventOnRefresh(this, new EventArgs());
             MethodInfo method = Tag == null ? null : Tag.GetType().GetMethod("Refresh");
             if (method != null) method.Invoke(Tag, null);
         }

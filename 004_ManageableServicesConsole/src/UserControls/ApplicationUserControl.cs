@@ -111,9 +111,6 @@ namespace ManageableServicesConsole.UserControls
                 Application application;
                 using (TransactionScope scope = new TransactionScope())
                 {
-                    if (repository.Applications.Any(a => a.applicationName == name && a.version == version && a.id != _applicationId))
-                        throw new Exception(string.Format("The application '{0}' version '{1}' already exists", name, version));
-
                     if (_applicationId == Guid.Empty)
                     {
                         application = new Application() { id = Guid.NewGuid(), createdDT = DateTime.Now };
@@ -177,23 +174,6 @@ namespace ManageableServicesConsole.UserControls
                 _view.SelectScopeNode(versionNode);
         }
 
-        /// <summary>
-        /// Moves the selected domain one place up (-1) or down (+1) in the start order.
-        /// </summary>
-        public void MoveDomain(int offset)
-        {
-            int index = checkedListBoxDomains.SelectedIndex;
-            int target = index + offset;
-            if (index < 0 || target < 0 || target >= checkedListBoxDomains.Items.Count)
-                return;
-            object item = checkedListBoxDomains.Items[index];
-            bool isChecked = checkedListBoxDomains.GetItemChecked(index);
-            checkedListBoxDomains.Items.RemoveAt(index);
-            checkedListBoxDomains.Items.Insert(target, item);
-            checkedListBoxDomains.SetItemChecked(target, isChecked);
-            checkedListBoxDomains.SelectedIndex = target;
-        }
-
         private class DomainItem
         {
             public DomainItem(AppDomain domain)
@@ -220,16 +200,6 @@ namespace ManageableServicesConsole.UserControls
             Save();
         }
 
-        private void buttonUp_Click(object sender, EventArgs e)
-        {
-            MoveDomain(-1);
-        }
-
-        private void buttonDown_Click(object sender, EventArgs e)
-        {
-            MoveDomain(1);
-        }
-
         #endregion
 
         #region Component Designer generated code
@@ -251,8 +221,6 @@ namespace ManageableServicesConsole.UserControls
             this.checkBoxIisHosting = new CheckBox();
             this.labelDomains = new Label();
             this.checkedListBoxDomains = new CheckedListBox();
-            this.buttonUp = new Button();
-            this.buttonDown = new Button();
             this.buttonSave = new Button();
             this.SuspendLayout();
             // 
@@ -295,38 +263,20 @@ namespace ManageableServicesConsole.UserControls
             this.checkedListBoxDomains.CheckOnClick = true;
             this.checkedListBoxDomains.TabIndex = 7;
             // 
-            // buttonUp
-            // 
-            this.buttonUp.Location = new System.Drawing.Point(455, 232);
-            this.buttonUp.Size = new System.Drawing.Size(90, 23);
-            this.buttonUp.Name = "buttonUp";
-            this.buttonUp.Text = "Priority Up";
-            this.buttonUp.TabIndex = 8;
-            this.buttonUp.Click += new EventHandler(this.buttonUp_Click);
-            // 
-            // buttonDown
-            // 
-            this.buttonDown.Location = new System.Drawing.Point(455, 261);
-            this.buttonDown.Size = new System.Drawing.Size(90, 23);
-            this.buttonDown.Name = "buttonDown";
-            this.buttonDown.Text = "Priority Down";
-            this.buttonDown.TabIndex = 9;
-            this.buttonDown.Click += new EventHandler(this.buttonDown_Click);
-            // 
             // buttonSave
             // 
             this.buttonSave.Location = new System.Drawing.Point(355, 392);
             this.buttonSave.Size = new System.Drawing.Size(90, 23);
             this.buttonSave.Name = "buttonSave";
             this.buttonSave.Text = "Save";
-            this.buttonSave.TabIndex = 10;
+            this.buttonSave.TabIndex = 8;
             this.buttonSave.Click += new EventHandler(this.buttonSave_Click);
             // 
             // ApplicationUserControl
             // 
             this.Controls.AddRange(labels);
             this.Controls.AddRange(boxes);
-            this.Controls.AddRange(new Control[] { checkBoxIisHosting, labelDomains, checkedListBoxDomains, buttonUp, buttonDown, buttonSave });
+            this.Controls.AddRange(new Control[] { checkBoxIisHosting, labelDomains, checkedListBoxDomains, buttonSave });
             this.Name = "ApplicationUserControl";
             this.Size = new System.Drawing.Size(560, 430);
             this.ResumeLayout(false);
@@ -347,8 +297,6 @@ namespace ManageableServicesConsole.UserControls
         private CheckBox checkBoxIisHosting;
         private Label labelDomains;
         private CheckedListBox checkedListBoxDomains;
-        private Button buttonUp;
-        private Button buttonDown;
         private Button buttonSave;
 
         #endregion

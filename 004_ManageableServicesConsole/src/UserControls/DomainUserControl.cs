@@ -100,9 +100,6 @@ namespace ManageableServicesConsole.UserControls
                 string version = textBoxVersion.Text.Trim();
                 using (TransactionScope scope = new TransactionScope())
                 {
-                    if (repository.AppDomains.Any(d => d.name == name && d.version == version && d.id != _domainId))
-                        throw new Exception(string.Format("The domain '{0}' version '{1}' already exists", name, version));
-
                     AppDomain domain;
                     if (_domainId == Guid.Empty)
                     {

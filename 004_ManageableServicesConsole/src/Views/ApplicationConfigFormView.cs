@@ -26,11 +26,9 @@ namespace ManageableServicesConsole.Views
             base.OnInitialize(status);
             DescriptionBarText = SnapInHelper.GetDescriptionBarText(ScopeNode);
 
-            if (!ScopeNode.ActionsPaneItems.OfType<Microsoft.ManagementConsole.Action>().Any(a => (string)a.Tag == "SaveConfig"))
-            {
-                ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Save config", "Save config to repository", 0, "SaveConfig"));
-                ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Reload config", "Reload config from repository", 0, "ReloadConfig"));
-            }
+            ScopeNode.ActionsPaneItems.Clear(); // shown again on each selection: add its actions once
+            ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Save config", "Save config to repository", 0, "SaveConfig"));
+            ScopeNode.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Reload config", "Reload config from repository", 0, "ReloadConfig"));
 
             selectionControl = (ApplicationConfigUserControl)Control;
             selectionControl.XmlNotepadForm.ResizerPosition = selectionControl.ClientSize.Width / 2;
@@ -73,12 +71,9 @@ namespace ManageableServicesConsole.Views
                 Application application = repository.Applications.First(a => a.id == _applicationId);
                 string config = selectionControl.XmlNotepadForm.GetCurrentXmlDocument;
                 if (string.IsNullOrEmpty(config))
-                    throw new Exception("The config document is empty");
-                XElement element = XElement.Parse(config);
-                if (element.Name != "configuration")
-                    throw new Exception("The root of the config document must be <configuration>");
+                    config = Templates.ApplicationConfig;
 
-                application.config = element;
+                application.config = XElement.Parse(config);
                 application.updatedDT = DateTime.Now;
                 repository.SubmitChanges();
             }

@@ -43,8 +43,7 @@ namespace ManageableServicesConsole.Views
 
         protected void AddActions(ActionsPaneItemCollection items, string resource, string saveTag, string reloadTag)
         {
-            if (items.OfType<Action>().Any(a => (string)a.Tag == saveTag))
-                return;
+            items.Clear(); // shown again on each selection: add its actions once
             items.Add(new Action("Save " + resource, "Save " + resource + " to repository", 0, saveTag));
             if (reloadTag != null)
                 items.Add(new Action("Reload " + resource, "Reload " + resource + " from repository", 0, reloadTag));
@@ -128,7 +127,7 @@ namespace ManageableServicesConsole.Views
             try
             {
                 Service service = GetService();
-                Show(service.config == null ? XElement.Parse(string.Format(Templates.EmptyService, service.name)) : XConfigHelper.GetService(service.config, service.name));
+                Show(XConfigHelper.GetService(service.config, service.name));
             }
             catch (Exception ex)
             {
@@ -181,7 +180,7 @@ namespace ManageableServicesConsole.Views
             try
             {
                 Service service = GetService();
-                Show((service.config == null ? null : XConfigHelper.GetClient(service.config, false)) ?? XElement.Parse(Templates.EmptyClient));
+                Show(XConfigHelper.GetClient(service.config, false) ?? XElement.Parse(Templates.EmptyClient));
             }
             catch (Exception ex)
             {
