@@ -15,17 +15,7 @@ namespace ManageableServicesConsole
 	{
 		private static System.Data.Linq.Mapping.MappingSource mappingSource = new AttributeMappingSource();
 
-		public RepositoryDataContext() :
-				base(global::ManageableServicesConsole.Properties.Settings.Default.LocalRepositoryConnectionString, mappingSource)
-		{
-		}
-
 		public RepositoryDataContext(string connection) :
-				base(connection, mappingSource)
-		{
-		}
-
-		public RepositoryDataContext(System.Data.IDbConnection connection) :
 				base(connection, mappingSource)
 		{
 		}
@@ -33,16 +23,9 @@ namespace ManageableServicesConsole
 		public System.Data.Linq.Table<Application> Applications { get { return this.GetTable<Application>(); } }
 		public System.Data.Linq.Table<AppDomain> AppDomains { get { return this.GetTable<AppDomain>(); } }
 		public System.Data.Linq.Table<Service> Services { get { return this.GetTable<Service>(); } }
-		public System.Data.Linq.Table<AuthoringTypes> AuthoringTypes { get { return this.GetTable<AuthoringTypes>(); } }
 		public System.Data.Linq.Table<GroupOfService> GroupOfServices { get { return this.GetTable<GroupOfService>(); } }
 		public System.Data.Linq.Table<GroupOfDomain> GroupOfDomains { get { return this.GetTable<GroupOfDomain>(); } }
 		public System.Data.Linq.Table<GroupOfEndpoint> GroupOfEndpoints { get { return this.GetTable<GroupOfEndpoint>(); } }
-		public System.Data.Linq.Table<Endpoint> Endpoints { get { return this.GetTable<Endpoint>(); } }
-		public System.Data.Linq.Table<Operation> Operations { get { return this.GetTable<Operation>(); } }
-		public System.Data.Linq.Table<Policy> Policies { get { return this.GetTable<Policy>(); } }
-		public System.Data.Linq.Table<ProtectionLevel> ProtectionLevels { get { return this.GetTable<ProtectionLevel>(); } }
-		public System.Data.Linq.Table<Message> Messages { get { return this.GetTable<Message>(); } }
-		public System.Data.Linq.Table<Schema> Schemas { get { return this.GetTable<Schema>(); } }
 	}
 
 	/// <summary>The change notifications every entity below raises before and after a column changes.</summary>

@@ -62,18 +62,10 @@ namespace System.Data.Linq
         private DateTime stamp;
         private long length;
 
-        public DataContext(string fileOrServerOrConnection) : this(fileOrServerOrConnection, new AttributeMappingSource())
-        {
-        }
-
         public DataContext(string fileOrServerOrConnection, MappingSource mapping)
         {
             DatabaseAttribute database = (DatabaseAttribute)Attribute.GetCustomAttribute(GetType(), typeof(DatabaseAttribute), true);
             connection = new FolderConnection(fileOrServerOrConnection, database != null && database.Name != null ? database.Name : GetType().Name);
-        }
-
-        public DataContext(IDbConnection connection) : this(connection.ConnectionString)
-        {
         }
 
         public DataContext(IDbConnection connection, MappingSource mapping) : this(connection.ConnectionString, mapping)
@@ -129,14 +121,11 @@ namespace System.Data.Linq
 
         public void SubmitChanges()
         {
-            List<object> added = Reachable();
+            List<object> added = new List<object>(inserts);
             Dictionary<Entry, Dictionary<string, string>> updated = new Dictionary<Entry, Dictionary<string, string>>();
             using (Lock())
             {
                 XDocument fresh = Read();
-                Generate(fresh, added);
-                foreach (object entity in added.Concat(entries.Keys))
-                    CopyForeignKeys(entity);
                 foreach (object entity in deletes)
                 {
                     XElement row = FindRow(fresh, entries[entity]);
@@ -305,74 +294,6 @@ namespace System.Data.Linq
         #endregion
 
         #region Submitting
-
-        /// <summary>The entities to insert: those passed to InsertOnSubmit and new ones that associations of tracked rows reach.</summary>
-        private List<object> Reachable()
-        {
-            List<object> added = new List<object>(inserts);
-            List<object> queue = entries.Keys.Where(e => !deletes.Contains(e)).Concat(inserts).ToList();
-            for (int i = 0; i < queue.Count; i++)
-                foreach (MetaAssociation association in MetaTable.Get(queue[i].GetType()).Associations)
-                {
-                    IAssociation value = Get(queue[i], association);
-                    if (value == null)
-                        continue;
-                    foreach (object other in value.Present)
-                        if (MetaTable.Get(other.GetType()) != null && !entries.ContainsKey(other) && !added.Contains(other))
-                        {
-                            added.Add(other);
-                            queue.Add(other);
-                        }
-                }
-            return added;
-        }
-
-        /// <summary>Gives [Column(IsDbGenerated=true)] members of new rows the next number (or a new Guid).</summary>
-        private static void Generate(XDocument fresh, List<object> added)
-        {
-            Dictionary<MetaMember, long> last = new Dictionary<MetaMember, long>();
-            foreach (object entity in added)
-            {
-                MetaTable meta = MetaTable.Get(entity.GetType());
-                foreach (MetaMember column in meta.Columns.Where(c => c.IsDbGenerated))
-                {
-                    Type type = Nullable.GetUnderlyingType(column.Type) ?? column.Type;
-                    if (type == typeof(Guid))
-                    {
-                        if (Guid.Empty.Equals(column.Get(entity) ?? Guid.Empty))
-                            column.Set(entity, Guid.NewGuid());
-                        continue;
-                    }
-                    if (!type.IsPrimitive || type == typeof(bool) || type == typeof(char))
-                        continue;
-                    long next;
-                    if (!last.TryGetValue(column, out next))
-                    {
-                        XElement table = TableElement(fresh, meta, false);
-                        next = table == null ? 0 : table.Elements("Row").Select(r => r.Element(column.Column))
-                            .Where(e => e != null).Select(e => Convert.ToInt64(MetaTable.Parse(e, type))).DefaultIfEmpty(0).Max();
-                    }
-                    last[column] = ++next;
-                    column.Set(entity, Convert.ChangeType(next, type));
-                }
-            }
-        }
-
-        /// <summary>Copies the key of an assigned foreign-key reference into this row's columns (for keys generated just now).</summary>
-        private static void CopyForeignKeys(object entity)
-        {
-            MetaTable meta = MetaTable.Get(entity.GetType());
-            foreach (MetaAssociation association in meta.Associations.Where(a => a.IsForeignKey))
-            {
-                IAssociation value = Get(entity, association);
-                object other = value == null ? null : value.Present.Cast<object>().FirstOrDefault();
-                if (other == null)
-                    continue;
-                MetaMember[] otherKey = MetaTable.Get(other.GetType()).OtherKeyOf(association);
-                for (int i = 0; i < otherKey.Length; i++)
-                    association.ThisKey[i].Set(entity, otherKey[i].Get(other));
-            }
-        }
 
         private static XElement FindRow(XDocument fresh, Entry entry)
         {

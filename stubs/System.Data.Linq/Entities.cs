@@ -23,22 +23,11 @@ namespace System.Data.Linq
             : base("Operation is not valid due to the current state of the object.")
         {
         }
-
-        public ForeignKeyReferenceAlreadyHasValueException(string message) : base(message)
-        {
-        }
-
-        public ForeignKeyReferenceAlreadyHasValueException(string message, Exception innerException)
-            : base(message, innerException)
-        {
-        }
     }
 
     /// <summary>What DataContext needs of an association member whatever its entity type.</summary>
     internal interface IAssociation
     {
-        bool HasValue { get; }
-        IEnumerable Present { get; }
         object WithLoader(Func<IEnumerable> loader);
     }
 
@@ -58,11 +47,6 @@ namespace System.Data.Linq
         {
             this.onAdd = onAdd;
             this.onRemove = onRemove;
-        }
-
-        public bool HasLoadedOrAssignedValues
-        {
-            get { return hasValue; }
         }
 
         public int Count
@@ -172,16 +156,6 @@ namespace System.Data.Linq
             return GetEnumerator();
         }
 
-        bool IAssociation.HasValue
-        {
-            get { return hasValue; }
-        }
-
-        IEnumerable IAssociation.Present
-        {
-            get { return items.ToList(); }
-        }
-
         object IAssociation.WithLoader(Func<IEnumerable> loader)
         {
             if (!hasValue)
@@ -195,20 +169,6 @@ namespace System.Data.Linq
         private TEntity entity;
         private Func<IEnumerable> loader;
         private bool hasValue;
-
-        public EntityRef(TEntity entity)
-        {
-            this.entity = entity;
-            this.loader = null;
-            this.hasValue = true;
-        }
-
-        public EntityRef(IEnumerable<TEntity> source)
-        {
-            this.entity = null;
-            this.loader = () => source;
-            this.hasValue = false;
-        }
 
         private EntityRef(Func<IEnumerable> loader)
         {
@@ -243,16 +203,6 @@ namespace System.Data.Linq
             get { return hasValue; }
         }
 
-        bool IAssociation.HasValue
-        {
-            get { return hasValue; }
-        }
-
-        IEnumerable IAssociation.Present
-        {
-            get { return hasValue && entity != null ? new object[] { entity } : new object[0]; }
-        }
-
         object IAssociation.WithLoader(Func<IEnumerable> loader)
         {
             return hasValue ? this : new EntityRef<TEntity>(loader);
@@ -278,11 +228,6 @@ namespace System.Data.Linq
         public byte[] ToArray()
         {
             return (byte[])bytes.Clone();
-        }
-
-        public static implicit operator Binary(byte[] value)
-        {
-            return value == null ? null : new Binary(value);
         }
 
         public static bool operator ==(Binary left, Binary right)

@@ -36,7 +36,6 @@ namespace System.Data.Linq.Mapping
         public string Storage { get; set; }
         public string DbType { get; set; }
         public bool IsPrimaryKey { get; set; }
-        public bool IsDbGenerated { get; set; }
         public bool CanBeNull { get; set; }
         public UpdateCheck UpdateCheck { get; set; }
     }

@@ -2,7 +2,7 @@
  * Part of the LINQ to SQL stand-in (System.Data.Linq): how an attribute-mapped entity class maps to the rows
  * of the XML data file. A table is <Table Name="dbo.X"> under <Database>, a row is <Row> with one child
  * element per column that is not null: text for strings, numbers, Guid, bool and DateTime (round-trip form),
- * base64 for Binary and byte[], the element itself as content for XElement columns.
+ * base64 for Binary, the element itself as content for XElement columns.
  */
 namespace System.Data.Linq
 {
@@ -20,7 +20,6 @@ namespace System.Data.Linq
         public string Column;
         public Type Type;
         public bool IsPrimaryKey;
-        public bool IsDbGenerated;
         public MemberInfo Storage;
 
         public object Get(object entity)
@@ -50,7 +49,6 @@ namespace System.Data.Linq
         public Type OtherType;
         public MetaMember[] ThisKey;
         public string[] OtherKey;
-        public bool IsForeignKey;
     }
 
     internal sealed class MetaTable
@@ -94,7 +92,6 @@ namespace System.Data.Linq
                         Column = XmlConvert.EncodeLocalName((column.Name ?? member.Name).Trim('[', ']')),
                         Type = member is PropertyInfo ? ((PropertyInfo)member).PropertyType : ((FieldInfo)member).FieldType,
                         IsPrimaryKey = column.IsPrimaryKey,
-                        IsDbGenerated = column.IsDbGenerated,
                         Storage = StorageOf(type, member, column.Storage)
                     });
                 AssociationAttribute association = (AssociationAttribute)Attribute.GetCustomAttribute(member, typeof(AssociationAttribute), true);
@@ -113,8 +110,7 @@ namespace System.Data.Linq
                     Storage = storage,
                     OtherType = storageType.GetGenericArguments()[0],
                     ThisKey = pair.Value.ThisKey == null ? meta.Keys : Split(pair.Value.ThisKey).Select(meta.Member).ToArray(),
-                    OtherKey = pair.Value.OtherKey == null ? null : Split(pair.Value.OtherKey),
-                    IsForeignKey = pair.Value.IsForeignKey
+                    OtherKey = pair.Value.OtherKey == null ? null : Split(pair.Value.OtherKey)
                 });
             }
             return meta;
@@ -199,8 +195,6 @@ namespace System.Data.Linq
                 return ((XElement)value).ToString(SaveOptions.DisableFormatting);
             if (value is Binary)
                 return Convert.ToBase64String(((Binary)value).ToArray());
-            if (value is byte[])
-                return Convert.ToBase64String((byte[])value);
             if (value is DateTime)
                 return XmlConvert.ToString((DateTime)value, XmlDateTimeSerializationMode.RoundtripKind);
             if (value is bool)
@@ -208,7 +202,7 @@ namespace System.Data.Linq
             if (value is Guid)
                 return ((Guid)value).ToString("D");
             IFormattable formattable = value as IFormattable;
-            return formattable != null && !(value is Enum) ? formattable.ToString(null, CultureInfo.InvariantCulture) : value.ToString();
+            return formattable != null ? formattable.ToString(null, CultureInfo.InvariantCulture) : value.ToString();
         }
 
         public static object Parse(XElement element, Type type)
@@ -226,8 +220,6 @@ namespace System.Data.Linq
             }
             if (type == typeof(Binary))
                 return new Binary(Convert.FromBase64String(text.Trim()));
-            if (type == typeof(byte[]))
-                return Convert.FromBase64String(text.Trim());
             text = text.Trim();
             if (type == typeof(Guid))
                 return new Guid(text);
@@ -235,10 +227,6 @@ namespace System.Data.Linq
                 return XmlConvert.ToDateTime(text, XmlDateTimeSerializationMode.RoundtripKind);
             if (type == typeof(bool))
                 return text == "1" || text.Equals("true", StringComparison.OrdinalIgnoreCase);
-            if (type == typeof(TimeSpan))
-                return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
-            if (type.IsEnum)
-                return Enum.Parse(type, text);
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
     }

@@ -28,11 +28,6 @@ namespace System.Data.Linq
             provider = new QueryProvider();
         }
 
-        public DataContext Context
-        {
-            get { return context; }
-        }
-
         public Type ElementType
         {
             get { return typeof(TEntity); }

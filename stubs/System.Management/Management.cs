@@ -41,13 +41,11 @@ namespace System.Management
 
         public string Path { get; private set; }
         public ConnectionOptions Options { get; private set; }
-        public bool IsConnected { get; private set; }
 
         public void Connect()
         {
             if (!Path.EndsWith("root\\ServiceModel", StringComparison.OrdinalIgnoreCase))
                 throw new ManagementException("Invalid namespace " + Path);
-            IsConnected = true;
         }
     }
 
