@@ -30,7 +30,7 @@ namespace MediatorActivityLibrary
         /// <summary>
         /// Condition of the branch, evaluated against the XPathIfElse's message; null makes the else branch
         /// </summary>
-        [Category("Condition")]
+        [Category("Branch")]
         [Description("Condition of the branch; none for the else branch")]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
         [Browsable(true)]
@@ -47,7 +47,7 @@ namespace MediatorActivityLibrary
         }
 
         [Browsable(true)]
-        [Category("Condition")]
+        [Category("Branch")]
         [Description("XPath string, or the header value to match")]
         [Editor(typeof(MediatorActivityLibrary.XPathEditor), typeof(UITypeEditor))]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
@@ -69,7 +69,7 @@ namespace MediatorActivityLibrary
         [RefreshProperties(RefreshProperties.Repaint)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         [Description("Collection of the custom namespaces")]
-        [Category("Condition")]
+        [Category("Branch")]
         [Browsable(false)]
         public WorkflowParameterBindingCollection Namespaces
         {
@@ -81,7 +81,7 @@ namespace MediatorActivityLibrary
 
         [DefaultValue(typeof(MatchElementType), "None")]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
-        [Category("Condition")]
+        [Category("Branch")]
         [Description("Select type of the matching")]
         [Browsable(true)]
         public MatchElementType MatchElement

@@ -356,6 +356,7 @@ namespace ESB.Tests
             Notepad().LoadXmlDocument("<configuration><system.serviceModel/></configuration>"); // no <services>: refused
             Answer(DialogResult.Yes, () => config.InvokeAction(Act(config, "SaveConfig")));
             Assert.Contains("Saving resource", boxes);
+            Assert.DoesNotContain("<services>", Notepad().GetCurrentXmlDocument); // the refused edit stays
             Assert.NotNull(Fresh().Services.Single().config.Element("system.serviceModel").Element("services"));
             Answer(DialogResult.Yes, () => config.InvokeAction(Act(config, "ReloadConfig")));
             Assert.Contains("<services>", Notepad().GetCurrentXmlDocument);

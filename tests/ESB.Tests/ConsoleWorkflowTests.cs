@@ -94,6 +94,29 @@ namespace ESB.Tests
             Assert.Equal(new[] { "Validate xoml" }, boxes);
 
             Service service = repository.Services.Single();
+            service.xoml = XElement.Parse(Xoml("ns0:WorkflowIntegrator", "1.0", "<ns0:NoSuchActivity x:Name='bad' />"));
+            repository.SubmitChanges();
+            Run(xoml, "ReloadXoml"); // the loader's errors are shown
+            Assert.Contains("Type 'NoSuchActivity' not found", view.Control.Controls.Find("textBoxErrors", true).Single().Text);
+
+            // A branch's properties are in the grid, set there and saved.
+            service.xoml = XElement.Parse(Xoml("ns0:WorkflowIntegrator", "1.0", "<ns0:XPathIfElse x:Name='route'><ns0:XPathIfElseBranch x:Name='first' /></ns0:XPathIfElse>"));
+            repository.SubmitChanges();
+            Run(xoml, "ReloadXoml");
+            TreeNode branchNode = Find<TreeView>(view.Control).Nodes[0].Nodes[0].Nodes[0];
+            Assert.NotEqual(IntPtr.Zero, branchNode.TreeView.Handle);
+            branchNode.TreeView.SelectedNode = branchNode;
+            GridItem root = Find<PropertyGrid>(view.Control).SelectedGridItem;
+            while (root.Parent != null)
+                root = root.Parent;
+            Dictionary<string, GridItem> items = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).ToDictionary(i => i.Label);
+            Assert.Contains("Condition", items.Keys);
+            items["MatchElement"].PropertyDescriptor.SetValue(branchNode.Tag, MatchElementType.Body);
+            items["XPath"].PropertyDescriptor.SetValue(branchNode.Tag, "/order");
+            Run(xoml, "SaveXoml");
+            XElement branch = Stored().xoml.Descendants().Single(e => e.Name.LocalName == "XPathIfElseBranch");
+            Assert.Equal(new[] { "Body", "/order" }, new[] { (string)branch.Attribute("MatchElement"), (string)branch.Attribute("XPath") });
+
             service.xoml = XElement.Parse(Xoml("ns0:WorkflowIntegrator", "2.0", ""));
             repository.SubmitChanges();
             Run(xoml, "ReloadXoml");

@@ -83,9 +83,9 @@ namespace ManageableServicesConsole.ApplicationModel
         }
 
         /// <summary>
-        /// Runs a Save/Reload action on the view in Tag: Save asks first and refreshes after, Reload asks first.
+        /// Runs a Save/Reload action on the view in Tag: Save asks first and refreshes after it succeeded, Reload asks first.
         /// </summary>
-        protected void SaveOrReload<TView>(string actionTag, string resource, System.Action<TView> save, System.Action<TView> reload) where TView : class
+        protected void SaveOrReload<TView>(string actionTag, string resource, Func<TView, bool> save, System.Action<TView> reload) where TView : class
         {
             TView view = Tag as TView;
             if (view == null)
@@ -96,8 +96,8 @@ namespace ManageableServicesConsole.ApplicationModel
                 return;
             if (isSave)
             {
-                save(view);
-                Refresh();
+                if (save(view))
+                    Refresh();
             }
             else
                 reload(view);
@@ -139,7 +139,7 @@ namespace ManageableServicesConsole.ApplicationModel
         protected override void OnResourceAction(string actionTag)
         {
             if (actionTag == "SaveXoml" || actionTag == "ReloadXoml")
-                SaveOrReload<XomlDesignerFormView>(actionTag, "xoml", v => v.Save(), v => v.Reload());
+                SaveOrReload<XomlDesignerFormView>(actionTag, "xoml", v => { v.Save(); return true; }, v => v.Reload());
             else if (actionTag == "ValidateXoml" && Tag is XomlDesignerFormView)
                 ShowValidation((Tag as XomlDesignerFormView).Validate(), "Validate xoml");
         }
@@ -170,7 +170,7 @@ namespace ManageableServicesConsole.ApplicationModel
         protected override void OnResourceAction(string actionTag)
         {
             if (actionTag == "SaveXslt" || actionTag == "ReloadXslt")
-                SaveOrReload<XsltFormView>(actionTag, "xslt", v => v.Save(), v => v.Reload());
+                SaveOrReload<XsltFormView>(actionTag, "xslt", v => { v.Save(); return true; }, v => v.Reload());
             else if (actionTag == "ValidateXslt" && Tag is XsltFormView)
                 ShowValidation((Tag as XsltFormView).Validate(), "Validate xslt");
             else if (actionTag == "AddMediator" && Tag is XsltFormView)
@@ -224,7 +224,7 @@ namespace ManageableServicesConsole.ApplicationModel
         protected override void OnResourceAction(string actionTag)
         {
             if (actionTag == "SaveWsdl" || actionTag == "ReloadWsdl")
-                SaveOrReload<WsdlFormView>(actionTag, "wsdl", v => v.Save(), v => v.Reload());
+                SaveOrReload<WsdlFormView>(actionTag, "wsdl", v => { v.Save(); return true; }, v => v.Reload());
         }
     }
 
@@ -243,14 +243,7 @@ namespace ManageableServicesConsole.ApplicationModel
         protected override void OnResourceAction(string actionTag)
         {
             if (actionTag == "SaveEndpoint" || actionTag == "ReloadEndpoint")
-                SaveOrReload<FormView>(actionTag, "endpoint", v => Call(v, "Save"), v => Call(v, "Reload"));
-        }
-
-        private static void Call(FormView view, string method)
-        {
-            MethodInfo mi = view.GetType().GetMethod(method, Type.EmptyTypes);
-            if (mi != null)
-                mi.Invoke(view, null);
+                SaveOrReload<EndpointsFormViewBase>(actionTag, "endpoint", v => v.Save(), v => v.Reload());
         }
     }
 }

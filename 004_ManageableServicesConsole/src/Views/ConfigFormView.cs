@@ -81,7 +81,7 @@ namespace ManageableServicesConsole.Views
             }
         }
 
-        public void Save()
+        public bool Save()
         {
             RepositoryDataContext repository = ((LocalRepositorySnapIn)this.SnapIn).Repository;
             try
@@ -106,10 +106,12 @@ namespace ManageableServicesConsole.Views
                 service.config = element;
                 service.updatedDT = DateTime.Now;
                 repository.SubmitChanges();
+                return true;
             }
             catch (Exception ex)
             {
                 MessageBox.Show((ex.InnerException == null) ? ex.Message : ex.InnerException.Message, "Saving resource", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
         }
 

@@ -78,7 +78,7 @@ namespace ManageableServicesConsole.Views
             }
         }
 
-        public void Save()
+        public bool Save()
         {
             var repository = ((LocalRepositorySnapIn)SnapIn).Repository;
             try
@@ -95,6 +95,7 @@ namespace ManageableServicesConsole.Views
                     repository.SubmitChanges();
                     scope.Complete();
                 }
+                return true;
             }
             catch (Exception ex)
             {
@@ -102,6 +103,7 @@ namespace ManageableServicesConsole.Views
                                 "Saving resource", 
                                 System.Windows.Forms.MessageBoxButtons.OK, 
                                 System.Windows.Forms.MessageBoxIcon.Error);
+                return false;
             }
         }
 

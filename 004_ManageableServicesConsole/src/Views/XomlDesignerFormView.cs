@@ -38,6 +38,7 @@ namespace ManageableServicesConsole.Views
 
             this.ScopeNode.Tag = this;
             _serviceId = ((this.ScopeNode as ManageableServicesConsole.ApplicationModel.XomlNode).ServiceId);
+            (this.ScopeNode as ManageableServicesConsole.ApplicationModel.XomlNode).RaiseEventOnRefresh += (source, args) => Reload();
             this.Load();
             selectionControl.Initialize(this);
         }

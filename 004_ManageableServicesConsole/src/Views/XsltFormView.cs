@@ -39,6 +39,7 @@ namespace ManageableServicesConsole.Views
             this.ScopeNode.Tag = this;
 
             _serviceId = (this.ScopeNode as ManageableServicesConsole.ApplicationModel.XsltNode).ServiceId;
+            (this.ScopeNode as ManageableServicesConsole.ApplicationModel.XsltNode).RaiseEventOnRefresh += (source, args) => Load();
 
             this.Load();
         }

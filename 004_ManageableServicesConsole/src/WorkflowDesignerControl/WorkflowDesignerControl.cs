@@ -5,6 +5,7 @@
  * mediators. A xoml that does not load shows its errors; an empty one shows an empty designer.
  */
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Design;
@@ -67,9 +68,9 @@ namespace WorkflowDesignerControl
                     selection.SelectionChanged += (s, e) => propertyGrid.SelectedObject = selection.PrimarySelection;
                 propertyGrid.SelectedObject = host.RootComponent;
             }
-            else if (surface.LoadErrors != null && surface.LoadErrors.Count > 0)
+            else if (loader.Errors != null && loader.Errors.Count > 0)
             {
-                string errors = string.Join(Environment.NewLine, surface.LoadErrors.Cast<object>().Select(e => e is Exception ? ((Exception)e).Message : e.ToString()).ToArray());
+                string errors = string.Join(Environment.NewLine, loader.Errors.Cast<object>().Select(e => e is Exception ? ((Exception)e).Message : e.ToString()).ToArray());
                 viewPanel.Controls.Add(new TextBox { Name = "textBoxErrors", Multiline = true, ReadOnly = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, Text = "The workflow cannot be shown:" + Environment.NewLine + errors });
             }
         }
@@ -179,6 +180,17 @@ namespace WorkflowDesignerControl
         {
             if (!string.IsNullOrEmpty(xoml))
                 base.PerformLoad(serializationManager);
+        }
+
+        /// <summary>
+        /// The errors the load met (Mono's DesignSurface leaves its LoadErrors empty).
+        /// </summary>
+        public ICollection Errors { get; private set; }
+
+        protected override void OnEndLoad(bool successful, ICollection errors)
+        {
+            Errors = errors == null ? null : new ArrayList(errors); // a copy: Mono clears the list after the load
+            base.OnEndLoad(successful, errors);
         }
 
         /// <summary>
