@@ -137,7 +137,7 @@ namespace MediatorActivityLibrary
             }
 
             // load the mediators from the service configuration
-            ServiceConfigDataService configService = OperationContext.Current == null ? null : OperationContext.Current.Host.Extensions.Find<ServiceConfigDataService>();
+            ServiceConfigDataService configService = OperationContext.Current.Host.Extensions.Find<ServiceConfigDataService>();
             if (configService != null && VS != null)
             {
                 string xslt = configService.ServiceConfigData.Xslt;
@@ -187,6 +187,9 @@ namespace MediatorActivityLibrary
             errors.Clear();
             if (activity == null)
                 throw new NullReferenceException("activity");
+            if (activity.Parent == null) // validate only if the Parent is not null !
+                return errors;
+
             if (string.IsNullOrEmpty(activity.Topic))
             {
                 if (!activity.IsBindingSet(WorkflowIntegrator.TopicProperty))

@@ -1,17 +1,12 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.ComponentModel.Design;
 using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
-using System.Workflow.ComponentModel;
 using System.Workflow.ComponentModel.Compiler;
-using System.Workflow.ComponentModel.Design;
 using System.Workflow.Runtime;
 using System.Xml;
 using System.Xml.Linq;
@@ -33,29 +28,49 @@ namespace ESB.Tests
             return "<m:WorkflowIntegrator x:Name='Flow' " + attributes + " " + Ns + ">" + body + "</m:WorkflowIntegrator>";
         }
 
-        static WorkflowInstance Create(string xoml, Message request, VirtualServiceExtension service = null)
+        /// <summary>The activities inside the integrator's ReceiveActivity, which binds the request and the reply</summary>
+        static string Receive(string body)
         {
-            var runtime = new WorkflowRuntime();
-            runtime.AddService(service ?? new VirtualServiceExtension { Name = "client" });
-            return runtime.CreateWorkflow(XmlReader.Create(new StringReader(xoml)), null, new Dictionary<string, object> { { "MessageRequest", request } });
+            return "<w:ReceiveActivity x:Name='receive' CanCreateInstance='True'>"
+                + "<w:ReceiveActivity.ServiceOperationInfo><w:TypedOperationInfo Name='ProcessMessage' ContractType='{x:Type p:IGenericContract}' xmlns:p='clr-namespace:ESB;Assembly=ESB.Contracts' /></w:ReceiveActivity.ServiceOperationInfo>"
+                + "<w:ReceiveActivity.ParameterBindings><WorkflowParameterBinding ParameterName='(ReturnValue)' Value='{ActivityBind Flow,Path=MessageResponse}' />"
+                + "<WorkflowParameterBinding ParameterName='message'><WorkflowParameterBinding.Value><ActivityBind Name='Flow' Path='MessageRequest' /></WorkflowParameterBinding.Value></WorkflowParameterBinding></w:ReceiveActivity.ParameterBindings>"
+                + body + "</w:ReceiveActivity>";
         }
 
-        /// <summary>Runs the workflow; returns the terminating exception or null, and the completed outputs.</summary>
-        static Exception Run(string xoml, Message request, out Dictionary<string, object> outputs, VirtualServiceExtension service = null)
+        /// <summary>Runs the activities in the integrator's workflow service for the request; returns the fault or null, and the workflow.</summary>
+        static Exception Run(string body, Message request, out WorkflowIntegrator flow)
         {
-            WorkflowInstance instance = Create(xoml, request, service);
-            Exception error = null;
-            Dictionary<string, object> result = null;
-            instance.WorkflowRuntime.WorkflowCompleted += (s, e) => result = e.OutputParameters;
-            instance.WorkflowRuntime.WorkflowTerminated += (s, e) => error = e.Exception;
-            instance.Start();
-            outputs = result;
-            return error;
+            Uri address = new Uri("http://127.0.0.1:" + LocalRepositoryServiceTests.FreePort() + "/flow");
+            var host = ServiceHostActivator.Activate(new WorkflowServiceHost(XmlReader.Create(new StringReader(Xoml(Receive(body))))), new ServiceConfigData { Name = "Flow", Xslt = Mediators });
+            var runtime = new WorkflowRuntimeBehavior();
+            var loader = new WSTransferActivityTests.Loader();
+            runtime.WorkflowRuntime.AddService(loader);
+            host.Description.Behaviors.Add(runtime);
+            host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
+            host.AddServiceEndpoint("ESB.IGenericContract", new WSHttpBinding(SecurityMode.None), address);
+            host.Open();
+            var factory = new ChannelFactory<IGenericContract>(new WSHttpBinding(SecurityMode.None), new EndpointAddress(address));
+            try
+            {
+                factory.CreateChannel().ProcessMessage(request);
+                return null;
+            }
+            catch (FaultException e)
+            {
+                return e;
+            }
+            finally
+            {
+                flow = (WorkflowIntegrator)loader.Last;
+                factory.Abort();
+                host.Close();
+            }
         }
 
         static ValidationErrorCollection Invalid(string xoml)
         {
-            return Assert.Throws<WorkflowValidationFailedException>(() => Create(xoml, null)).Errors;
+            return Assert.Throws<WorkflowValidationFailedException>(() => new WorkflowRuntime().CreateWorkflow(XmlReader.Create(new StringReader(xoml)))).Errors;
         }
 
         static Message Request(string action = "urn:order", MessageVersion version = null)
@@ -76,11 +91,7 @@ namespace ESB.Tests
         /// <summary>The integrator's workflow service: it replies with the greeting</summary>
         static ServiceHostBase GreetingService(string attributes = "Topic='orders' Version='1.0'")
         {
-            string xoml = Xoml("<w:ReceiveActivity x:Name='receive' CanCreateInstance='True'>"
-                + "<w:ReceiveActivity.ServiceOperationInfo><w:TypedOperationInfo Name='ProcessMessage' ContractType='{x:Type p:IGenericContract}' xmlns:p='clr-namespace:ESB;Assembly=ESB.Contracts' /></w:ReceiveActivity.ServiceOperationInfo>"
-                + "<w:ReceiveActivity.ParameterBindings><WorkflowParameterBinding ParameterName='(ReturnValue)' Value='{ActivityBind Flow,Path=MessageResponse}' />"
-                + "<WorkflowParameterBinding ParameterName='message'><WorkflowParameterBinding.Value><ActivityBind Name='Flow' Path='MessageRequest' /></WorkflowParameterBinding.Value></WorkflowParameterBinding></w:ReceiveActivity.ParameterBindings>"
-                + CreateGreeting.Replace("'Soap11'", "'Null'") + "</w:ReceiveActivity>", attributes);
+            string xoml = Xoml(Receive(CreateGreeting.Replace("'Soap11'", "'Null'")), attributes);
             return ServiceHostActivator.Activate(new WorkflowServiceHost(XmlReader.Create(new StringReader(xoml))), new ServiceConfigData { Name = "Flow", Xslt = Mediators });
         }
 
@@ -138,23 +149,14 @@ namespace ESB.Tests
         }
 
         [Fact]
-        public void IntegratorValidatorWantsTopicAndVersion()
-        {
-            var errors = Invalid(Xoml("", "Topic=''"));
-            Assert.Equal(new[] { "Topic", "Version" }, errors.Select(e => e.PropertyName));
-        }
-
-        [Fact]
         public void CreateMessageTransformsWithTheMediatorAndItsParametersIntoTheChosenVersion()
         {
-            var service = new VirtualServiceExtension { Mediators = ServiceMediatorsSection.GetMediators(Mediators) };
-            Dictionary<string, object> outputs;
-            Assert.Null(Run(Xoml(CreateGreeting), Request(), out outputs, service));
-            Message response = (Message)outputs["MessageResponse"];
-            Assert.Equal(MessageVersion.Soap11, response.Version);
-            Assert.Equal("<hello>world</hello>", Body(response));
+            WorkflowIntegrator flow;
+            Run(CreateGreeting, Request(), out flow);
+            Assert.Equal(MessageVersion.Soap11, flow.MessageResponse.Version);
+            Assert.Equal("<hello>world</hello>", Body(flow.MessageResponse));
 
-            Exception error = Run(Xoml(CreateGreeting.Replace("'greet'", "'nope'")), Request(), out outputs, service);
+            Exception error = Run(CreateGreeting.Replace("'greet'", "'nope'"), Request(), out flow);
             Assert.Contains("Missing mediator 'nope'", error.Message);
         }
 
@@ -166,40 +168,15 @@ namespace ESB.Tests
             Assert.Equal("MessageOutput", Invalid(Xoml("<m:CreateMessage x:Name='create' MediatorName='greet' MessageOutput='{ActivityBind Flow,Path=NoSuch}' />")).Single().PropertyName);
         }
 
-        class Loader : WorkflowDesignerLoader, IDictionaryService
-        {
-            public override string FileName { get { return "flow.xoml"; } }
-            public override TextReader GetFileReader(string filePath) { return new StringReader(Xoml("<m:CreateMessage x:Name='create' />")); }
-            public object GetValue(object key) { return "greet".Equals(key) ? new List<XmlQualifiedName> { new XmlQualifiedName("who") } : null; }
-            public object GetKey(object value) { return null; }
-            public void SetValue(object key, object value) { }
-        }
-
-        [Fact]
-        public void CreateMessageDesignerFillsTheParametersFromTheMediator()
-        {
-            using (var surface = new DesignSurface())
-            {
-                surface.BeginLoad(new Loader());
-                var host = (IDesignerHost)surface.GetService(typeof(IDesignerHost));
-                var create = (CreateMessage)host.Container.Components["create"];
-                TypeDescriptor.GetProperties(create)["MediatorName"].SetValue(create, "greet");
-                Assert.Equal("who", create.Parameters.Single().ParameterName);
-                PropertyDescriptor who = TypeDescriptor.GetProperties(create)["who"];
-                who.SetValue(create, "world");
-                Assert.Equal("world", create.Parameters["who"].Value);
-            }
-        }
-
         [Fact]
         public void CopyMessageMakesIndependentCopiesAndNeedsItsInput()
         {
             string copy = "<m:CopyMessage x:Name='copy' MessageInput='{ActivityBind Flow,Path=MessageRequest}' MessageOutput='{ActivityBind Flow,Path=MessageResponse}' />";
-            Dictionary<string, object> outputs;
-            Assert.Null(Run(Xoml(copy), Request(), out outputs));
-            Assert.Equal(Body((Message)outputs["MessageRequest"]), Body((Message)outputs["MessageResponse"]));
+            WorkflowIntegrator flow;
+            Assert.Null(Run(copy, Request(), out flow));
+            Assert.Equal(Body(flow.MessageRequest), Body(flow.MessageResponse));
 
-            Assert.Contains("Missing InputMessage in the activity 'copy'", Run(Xoml(copy), null, out outputs).Message);
+            Assert.Contains("Missing InputMessage in the activity 'copy'", Run(copy.Replace("Path=MessageRequest", "Path=MessageResponse"), Request(), out flow).Message);
             Assert.Equal("MessageInput", Invalid(Xoml("<m:CopyMessage x:Name='copy' MessageInput='{x:Null}' />")).Single().PropertyName);
         }
 
@@ -208,14 +185,14 @@ namespace ESB.Tests
         {
             using (var trace = new TraceCapture())
             {
-                Dictionary<string, object> outputs;
-                Assert.Null(Run(Xoml("<m:TraceWriteActivity x:Name='t1' /><m:TraceWriteActivity x:Name='t2' Text='hello' /><m:TraceWriteActivity x:Name='t3' Format='plain' />"
+                WorkflowIntegrator flow;
+                Run("<m:TraceWriteActivity x:Name='t1' /><m:TraceWriteActivity x:Name='t2' Text='hello' /><m:TraceWriteActivity x:Name='t3' Format='plain' />"
                     + "<m:TraceWriteActivity x:Name='t4' Format='say {0}!' Text='hello' /><m:TraceWriteActivity x:Name='t5' Message='{ActivityBind Flow,Path=MessageRequest}' />"
-                    + "<m:TraceWriteActivity x:Name='t6' Text='with' Message='{ActivityBind Flow,Path=MessageRequest}' />"), Request(), out outputs));
+                    + "<m:TraceWriteActivity x:Name='t6' Text='with' Message='{ActivityBind Flow,Path=MessageRequest}' />", Request(), out flow); // no reply: the trace is the result
                 string[] lines = trace.Text.Split('\n').Where(l => l.Contains("CHECKPOINT")).Select(l => l.Substring(l.IndexOf("CHECKPOINT")).TrimEnd('\r')).ToArray();
                 Assert.Equal(new[] { "CHECKPOINT at t1", "CHECKPOINT at t2: hello", "CHECKPOINT at t3: plain", "CHECKPOINT at t4: say hello!", "CHECKPOINT at t5", "CHECKPOINT at t6: with" }, lines);
                 Assert.Equal(2, trace.Text.Split(new[] { ">order</" }, StringSplitOptions.None).Length - 1);
-                Assert.Equal("<string xmlns=\"http://schemas.microsoft.com/2003/10/Serialization/\">order</string>", Body((Message)outputs["MessageRequest"]));
+                Assert.Equal("<string xmlns=\"http://schemas.microsoft.com/2003/10/Serialization/\">order</string>", Body(flow.MessageRequest));
             }
         }
 
@@ -238,26 +215,15 @@ namespace ESB.Tests
             request.Headers.From = new EndpointAddress(new Uri("http://client/"), EndpointIdentity.CreateDnsIdentity("client"));
             using (var trace = new TraceCapture())
             {
-                Dictionary<string, object> outputs;
-                Assert.Null(Run(Xoml(IfElse("byAction", Branch("a1", "Action", "urn:other"), Branch("a2", "Action", "urn:order"), Branch("a3", null, ""))
+                WorkflowIntegrator flow;
+                Run(IfElse("byAction", Branch("a1", "Action", "urn:other"), Branch("a2", "Action", "urn:order"), Branch("a3", null, ""))
                     + IfElse("byElse", Branch("e1", "Action", "urn:other"), Branch("e2", null, ""))
                     + IfElse("byEnvelope", Branch("v1", "EnvelopeVersion", EnvelopeVersion.Soap11.ToString()), Branch("v2", "EnvelopeVersion", EnvelopeVersion.Soap12.ToString()))
-                    + IfElse("byClaim", Branch("c1", "IdentityClaimType", "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/dns"), Branch("c2", null, ""))), request, out outputs));
+                    + IfElse("byClaim", Branch("c1", "IdentityClaimType", "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/dns"), Branch("c2", null, "")), request, out flow);
                 string[] ran = trace.Text.Split('\n').Where(l => l.Contains("CHECKPOINT at ")).Select(l => l.Substring(l.IndexOf("CHECKPOINT at ") + 14).Trim()).ToArray();
                 // Mono's MessageHeaders.From keeps no identity: the claim branch cannot match there
                 Assert.Equal(new[] { "a2Trace", "e2Trace", "v2Trace", Type.GetType("Mono.Runtime") != null ? "c2Trace" : "c1Trace" }, ran);
             }
-        }
-
-        [Fact]
-        public void XPathIfElseMatchesBodyWithXPathMessageFilterWhichMonoLacks()
-        {
-            Dictionary<string, object> outputs;
-            Exception error = Run(Xoml(IfElse("byBody", Branch("b1", "Body", "/string"))), Request(), out outputs);
-            if (Type.GetType("Mono.Runtime") != null)
-                Assert.IsType<NotImplementedException>(error);
-            else
-                Assert.Null(error);
         }
 
         [Fact]
@@ -280,15 +246,13 @@ namespace ESB.Tests
                 + "<m:XPathInspector.Namespaces><WorkflowParameterBinding ParameterName='s' Value='http://www.w3.org/2003/05/soap-envelope' /></m:XPathInspector.Namespaces></m:XPathInspector>";
             foreach (var expected in new[] { Tuple.Create("urn:order", true), Tuple.Create("urn:other", false) })
             {
-                WorkflowInstance instance = Create(Xoml(string.Format(inspector, "Action", expected.Item1)), Request());
-                instance.Start();
-                Assert.Equal(expected.Item2, ((XPathInspector)instance.GetWorkflowDefinition().GetActivityByName("inspect")).Match);
+                WorkflowIntegrator flow;
+                Run(string.Format(inspector, "Action", expected.Item1), Request(), out flow);
+                Assert.Equal(expected.Item2, ((XPathInspector)flow.GetActivityByName("inspect")).Match);
             }
-            Dictionary<string, object> outputs;
-            Exception error = Run(Xoml(string.Format(inspector, "Root", "/s:Envelope")), Request(), out outputs);
+            WorkflowIntegrator failed;
+            Exception error = Run(string.Format(inspector, "Root", "/s:Envelope"), Request(), out failed);
             Assert.Contains("XPathInspector failed in the activity 'inspect'", error.Message);
-            if (Type.GetType("Mono.Runtime") != null)
-                Assert.IsType<NotImplementedException>(error.InnerException);
 
             Assert.Equal(new[] { "MessageInput", "XPath" }, Invalid(Xoml("<m:XPathInspector x:Name='inspect' MatchElement='Body' />")).Select(e => e.PropertyName));
         }

@@ -45,7 +45,7 @@ namespace ESB.Tests
             + "</m:XPathIfElse></w:ReceiveActivity></m:WorkflowIntegrator>";
 
         /// <summary>Sets the activities' plain properties; keeps the last workflow.</summary>
-        class Loader : DefaultWorkflowLoaderService
+        internal class Loader : DefaultWorkflowLoaderService
         {
             public Action<Activity> Setup;
             public Activity Last;
