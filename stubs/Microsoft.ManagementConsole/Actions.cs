@@ -16,10 +16,6 @@ namespace Microsoft.ManagementConsole
 
     public class Action : ActionsPaneItem
     {
-        public Action()
-        {
-        }
-
         public Action(string displayName, string description, int imageIndex, object tag)
         {
             DisplayName = displayName;
@@ -94,10 +90,6 @@ namespace Microsoft.ManagementConsole
 
         public bool IsManualCompletion { get; private set; }
 
-        public int WorkProcessed { get; private set; }
-
-        public int TotalWork { get; private set; }
-
         /// <summary>The handler promises to call Complete itself.</summary>
         public void EnableManualCompletion()
         {
@@ -106,8 +98,6 @@ namespace Microsoft.ManagementConsole
 
         public void ReportProgress(int workProcessed, int totalWork, string statusText)
         {
-            WorkProcessed = workProcessed;
-            TotalWork = totalWork;
             Text = statusText;
         }
 

@@ -158,8 +158,6 @@ namespace Microsoft.ManagementConsole
 
         public object SelectionObject { get; private set; }
 
-        public bool MultiSelection { get; private set; }
-
         public StandardVerbs EnabledStandardVerbs { get; set; }
 
         public ActionsPaneItemCollection ActionsPaneItems { get; private set; }
@@ -167,14 +165,12 @@ namespace Microsoft.ManagementConsole
         public void Update(object selectionObject, bool multiSelection, object helpTopic, object sharedData)
         {
             SelectionObject = selectionObject;
-            MultiSelection = multiSelection;
             SnapIn.Touch();
         }
 
         public void Clear()
         {
             SelectionObject = null;
-            MultiSelection = false;
             ActionsPaneItems.Clear();
         }
     }

@@ -63,7 +63,6 @@ namespace System.Workflow.ComponentModel.Compiler
         public ValidationErrorCollection(IEnumerable<ValidationError> errors) { AddRange(errors); }
 
         public bool HasErrors { get { return this.Any(e => !e.IsWarning); } }
-        public bool HasWarnings { get { return this.Any(e => e.IsWarning); } }
 
         public void AddRange(IEnumerable<ValidationError> errors)
         {

@@ -30,7 +30,6 @@ namespace System.Workflow.ComponentModel
         public object DefaultValue { get; set; }
         public DependencyPropertyOptions Options { get; set; }
         public bool IsReadOnly { get { return (Options & DependencyPropertyOptions.ReadOnly) != 0; } }
-        public bool IsMetaProperty { get { return (Options & DependencyPropertyOptions.Metadata) != 0; } }
     }
 
     public sealed class DependencyProperty
@@ -299,7 +298,6 @@ namespace System.Workflow.ComponentModel
         public static readonly DependencyProperty ExecutingEvent = DependencyProperty.Register("Executing", typeof(EventHandler<ActivityExecutionStatusChangedEventArgs>), typeof(Activity));
         public static readonly DependencyProperty CancelingEvent = DependencyProperty.Register("Canceling", typeof(EventHandler<ActivityExecutionStatusChangedEventArgs>), typeof(Activity));
         public static readonly DependencyProperty ClosedEvent = DependencyProperty.Register("Closed", typeof(EventHandler<ActivityExecutionStatusChangedEventArgs>), typeof(Activity));
-        public static readonly DependencyProperty FaultingEvent = DependencyProperty.Register("Faulting", typeof(EventHandler<ActivityExecutionStatusChangedEventArgs>), typeof(Activity));
         public static readonly DependencyProperty StatusChangedEvent = DependencyProperty.Register("StatusChanged", typeof(EventHandler<ActivityExecutionStatusChangedEventArgs>), typeof(Activity));
 
         private readonly List<KeyValuePair<DependencyProperty, IActivityEventListener<ActivityExecutionStatusChangedEventArgs>>> listeners =
@@ -311,7 +309,6 @@ namespace System.Workflow.ComponentModel
         public string Name { get; set; }
         public string Description { get; set; }
         public bool Enabled { get; set; }
-        public string QualifiedName { get { return Name; } }
         [Browsable(false)]
         public CompositeActivity Parent { get; internal set; }
         [Browsable(false)]

@@ -29,15 +29,9 @@ namespace System.Workflow.ComponentModel.Design
         public string Name { get; set; }
     }
 
-    public class DesignerTheme
+    public class ActivityDesignerTheme
     {
-        protected DesignerTheme(WorkflowTheme theme) { ContainingTheme = theme; }
-        public WorkflowTheme ContainingTheme { get; private set; }
-    }
-
-    public class ActivityDesignerTheme : DesignerTheme
-    {
-        public ActivityDesignerTheme(WorkflowTheme theme) : base(theme)
+        public ActivityDesignerTheme(WorkflowTheme theme)
         {
             ForeColor = Color.Black;
             BorderColor = Color.Gray;
@@ -64,8 +58,7 @@ namespace System.Workflow.ComponentModel.Design
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public sealed class ActivityDesignerThemeAttribute : Attribute
     {
-        public ActivityDesignerThemeAttribute(Type designerThemeType) { DesignerThemeType = designerThemeType; }
-        public Type DesignerThemeType { get; private set; }
+        public ActivityDesignerThemeAttribute(Type designerThemeType) { }
     }
 
     public class ActivityChangedEventArgs : EventArgs
@@ -88,18 +81,7 @@ namespace System.Workflow.ComponentModel.Design
     {
         public Activity Activity { get; private set; }
         public IComponent Component { get { return Activity; } }
-        public virtual DesignerVerbCollection Verbs { get { return new DesignerVerbCollection(); } }
-
-        /// <summary>The theme that the designer's [ActivityDesignerTheme] names.</summary>
-        public ActivityDesignerTheme DesignerTheme
-        {
-            get
-            {
-                var attribute = (ActivityDesignerThemeAttribute)Attribute.GetCustomAttribute(GetType(), typeof(ActivityDesignerThemeAttribute), true);
-                return attribute == null ? new ActivityDesignerTheme(new WorkflowTheme())
-                    : (ActivityDesignerTheme)Activator.CreateInstance(attribute.DesignerThemeType, new object[] { new WorkflowTheme() });
-            }
-        }
+        public DesignerVerbCollection Verbs { get { return new DesignerVerbCollection(); } }
 
         void IDesigner.Initialize(IComponent component)
         {
@@ -144,19 +126,7 @@ namespace System.Workflow.ComponentModel.Design
 
     public class SequentialActivityDesigner : CompositeActivityDesigner { }
 
-    /// <summary>A designer of branches side by side; Add Branch appends the branch OnCreateNewBranch gives.</summary>
-    public class ParallelActivityDesigner : CompositeActivityDesigner
-    {
-        public override DesignerVerbCollection Verbs
-        {
-            get
-            {
-                return new DesignerVerbCollection(new[] { new DesignerVerb("Add Branch", (s, e) => ((CompositeActivity)Activity).Activities.Add(OnCreateNewBranch())) });
-            }
-        }
-
-        protected virtual CompositeActivity OnCreateNewBranch() { throw new NotSupportedException(); }
-    }
+    public class ParallelActivityDesigner : CompositeActivityDesigner { }
 
     public class SequentialWorkflowHeaderFooter
     {

@@ -38,11 +38,6 @@ namespace System.Workflow.Runtime
                 runtimeService.Runtime = this;
         }
 
-        public void RemoveService(object service)
-        {
-            _services.Remove(service);
-        }
-
         public object GetService(Type serviceType)
         {
             return serviceType.IsInstanceOfType(this) ? this : _services.Find(s => serviceType.IsInstanceOfType(s));
@@ -178,7 +173,6 @@ namespace System.Workflow.Runtime
     {
         internal WorkflowCompletedEventArgs(WorkflowInstance instance, Dictionary<string, object> outputs) : base(instance) { OutputParameters = outputs; }
         public Dictionary<string, object> OutputParameters { get; private set; }
-        public Activity WorkflowDefinition { get { return WorkflowInstance.GetWorkflowDefinition(); } }
     }
 
     public class WorkflowTerminatedEventArgs : WorkflowEventArgs
