@@ -5,7 +5,6 @@
  * the new row and the dialog closes with OK.
  */
 using System;
-using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Microsoft.ManagementConsole;
