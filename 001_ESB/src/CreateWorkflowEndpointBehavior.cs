@@ -57,7 +57,8 @@ namespace ESB
             {
                 // op.Name is compared with Operation by ordinal, case-sensitive equality, so
                 // "Start" does not select an operation named "start".
-                if (String.IsNullOrEmpty(Operation) || op.Name == Operation)
+                // Endpoints of one contract share its operations, so the attribute is added once.
+                if ((String.IsNullOrEmpty(Operation) || op.Name == Operation) && !op.Behaviors.Contains(typeof(CreateWorkflowAttribute)))
                 {
                     op.Behaviors.Add(new CreateWorkflowAttribute());
                 }

@@ -61,6 +61,7 @@ namespace ESB
 			// A topic of the form subscription:TypeName is resolved by creating that
 			// SubscriptionBase type and taking its Topic. Any other value is used as the XPath
 			// condition as it stands.
+			string topic = Topic;
 			if (Topic.StartsWith("subscription:"))
 			{
 				// <add name="subscribe" topic="subscription:ESB.Tests.TestPetOrderSubscription`2[[ESB.Tests.PetOrder, ESB.Tests], [ESB.Tests.PetOrder, ESB.Tests]], ESB.Tests"/>
@@ -80,13 +81,13 @@ namespace ESB
 				if (subscription == null)
 					throw new Exception(string.Format("Failed to create a subscription instance from the topic=\"{0}\" in the subscribe behavior", Topic));
 
-				// Writing the resolved topic back into the configuration property lets the XPath
-				// below use the subscription's own condition text.
-				Topic = subscription.Topic;
+				// The resolved topic lets the XPath below use the subscription's own condition text;
+				// the configuration property stays as loaded, since it is read-only then.
+				topic = subscription.Topic;
 			}
 
 			// Build context filter for the subscribe
-			var xpath = string.Format(@"/s12:Envelope/s12:Header/_wsc:Context/_wsc:Property[@name='topic' and ({0})]", Topic);
+			var xpath = string.Format(@"/s12:Envelope/s12:Header/_wsc:Context/_wsc:Property[@name='topic' and ({0})]", topic);
 			var filter = new XPathMessageFilter(xpath, new XPathMessageContextExtensions());
 			EsbTrace.Event(TraceEventType.Verbose, TraceCode.Subscribe, "Subscribe an address filter for xpath='{0}'", xpath);
 

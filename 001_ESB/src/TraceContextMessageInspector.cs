@@ -27,10 +27,10 @@ namespace ESB
                     vse.ContextForward == ContextForwardType.ReceiveOnly)
                 {
                     ContextMessageProperty cmp;
-                    if (ContextMessageProperty.TryGet(request, out cmp))
+                    string instanceId;
+                    // The value is read before removal only so that it can be traced.
+                    if (ContextMessageProperty.TryGet(request, out cmp) && cmp.Context.TryGetValue("instanceId", out instanceId))
                     {
-                        // The value is read before removal only so that it can be traced.
-                        string instanceId = cmp.Context["instanceId"];
                         cmp.Context.Remove("instanceId");
                         Trace.WriteLine(String.Format("[{0}] ContextMessageProperty has been removed, instanceId = {1}",
                             vse.ToString(), instanceId));
@@ -62,9 +62,9 @@ namespace ESB
                     vse.ContextForward == ContextForwardType.SendOnly)
                 {
                     ContextMessageProperty cmp;
-                    if (ContextMessageProperty.TryGet(reply, out cmp))
+                    string instanceId;
+                    if (ContextMessageProperty.TryGet(reply, out cmp) && cmp.Context.TryGetValue("instanceId", out instanceId))
                     {
-                        string instanceId = cmp.Context["instanceId"];
                         cmp.Context.Remove("instanceId");
                         Trace.WriteLine(String.Format("[{0}] ContextMessageProperty has been removed, instanceId = {1}",
                             vse.ToString(), instanceId));

@@ -26,6 +26,8 @@ namespace ESB
     /// </summary>
     public class WorkflowRuntimeElement2 : WorkflowRuntimeElement
     {
+        private static readonly object _sync = new object();
+
         protected override object CreateBehavior()
         {
             WorkflowRuntimeBehavior behavior = base.CreateBehavior() as WorkflowRuntimeBehavior;
@@ -38,7 +40,7 @@ namespace ESB
             {
                 // Re-reading the slot inside the lock stops two threads that both saw it empty
                 // from each storing a different runtime.
-                lock (AppDomain.CurrentDomain.FriendlyName)
+                lock (_sync)
                 {
                     //  Double Lock Check
                     if ((workflowRuntime = AppDomain.CurrentDomain.GetData(key) as WorkflowRuntime) == null)
@@ -48,7 +50,8 @@ namespace ESB
                     }
                 }
             }
-            else
+            // A runtime that another thread stored first replaces this behavior's own one.
+            if (workflowRuntime != behavior.WorkflowRuntime)
             {
                 // Relies on WorkflowRuntimeBehavior having a private instance field named
                 // workflowRuntime. If no such field exists, GetField returns null and the SetValue

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -34,7 +35,18 @@ namespace ESB.Tests
     public class CreateUnknownService : EchoService { }
     public class RuntimeService : EchoService { }
     public class RuntimeService2 : EchoService { }
-    public class TracedService : EchoService { }
+    public class TracedService : EchoService
+    {
+        public override Message ProcessMessage(Message message)
+        {
+            // the reply carries the request's context back
+            Message reply = base.ProcessMessage(message);
+            ContextMessageProperty context;
+            if (ContextMessageProperty.TryGet(message, out context))
+                new ContextMessageProperty(new Dictionary<string, string>(context.Context)).AddOrReplaceInMessage(reply);
+            return reply;
+        }
+    }
     public class InterceptedService : IGenericContract
     {
         [OperationInterceptor(Topic = "orders", Name = "intercepted")]
@@ -72,12 +84,12 @@ namespace ESB.Tests
         }
 
         /// <summary>A request; with an instanceId, its Context header names it</summary>
-        internal static Message Request(string text, string instanceId = null)
+        internal static Message Request(string text, string instanceId = null, string name = "instanceId")
         {
             const string ns = "http://schemas.microsoft.com/ws/2006/05/context";
             Message request = Message.CreateMessage(MessageVersion.Soap11, "urn:request", text);
             if (instanceId != null)
-                request.Headers.Add(MessageHeader.CreateHeader("Context", ns, new XElement(XName.Get("Property", ns), new XAttribute("name", "instanceId"), instanceId)));
+                request.Headers.Add(MessageHeader.CreateHeader("Context", ns, new XElement(XName.Get("Property", ns), new XAttribute("name", name), instanceId)));
             return request;
         }
 
@@ -130,6 +142,7 @@ namespace ESB.Tests
                 var operation = host.Description.Endpoints.First(ep => ep.Address.Uri.AbsoluteUri.EndsWith("/create")).Contract.Operations.Find("ProcessMessage");
                 Assert.True(operation.Behaviors.Contains(typeof(CreateWorkflowAttribute)));
                 Assert.Contains(Dispatcher(host, "/create").DispatchRuntime.MessageInspectors, i => i is CreateWorkflowMessageInspector);
+                Assert.Contains(Dispatcher(host, "/create2").DispatchRuntime.MessageInspectors, i => i is CreateWorkflowMessageInspector);
             }
             finally { host.Abort(); }
 
@@ -160,6 +173,10 @@ namespace ESB.Tests
                     Assert.Equal("instanceId", Call(new Uri(address, "one"), Request("kept", "1")));
                     vse.ContextForward = ContextForwardType.ReceiveOnly;
                     Assert.Equal("none", Call(new Uri(address, "two"), Request("stripped", "2")));
+                    Assert.Equal("none", Call(new Uri(address, "two"), Request("no id", "3", "topic")));
+                    vse.ContextForward = ContextForwardType.SendOnly;
+                    Assert.Equal("instanceId", Call(new Uri(address, "one"), Request("kept", "4")));
+                    Assert.Equal("none", Call(new Uri(address, "one"), Request("no id", "5", "topic")));
 
                     Assert.Contains("[: 00000000-0000-0000-0000-000000000000, traced_-] AfterReceiveRequest", trace.Text);
                     Assert.Contains("] BeforeSendReply", trace.Text);
