@@ -68,6 +68,8 @@ namespace MediatorActivityLibrary
             {
                 foreach (Activity act in activity.EnabledActivities)
                 {
+                    if (act.IsBindingSet(property))
+                        return true;
                     if (act is SequenceActivity)
                     {
                         if (FindBinding(act as SequenceActivity, property))

@@ -66,6 +66,7 @@ namespace MediatorActivityLibrary
                                 new System.Workflow.ComponentModel.WorkflowParameterBinding() { ParameterName = ns.Key, Value = ns.Value });
                         }
                     }
+                    form.Dispose();
                 }
             }
         }

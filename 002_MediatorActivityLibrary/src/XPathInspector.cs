@@ -245,6 +245,7 @@ namespace MediatorActivityLibrary
                                 activity.Namespaces.Add(new WorkflowParameterBinding() { ParameterName = pair.Key, Value = pair.Value });
                             }
                         }
+                        xpathForm.Dispose();
                     }
                 }
             }

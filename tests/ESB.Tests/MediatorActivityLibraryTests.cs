@@ -175,6 +175,8 @@ namespace ESB.Tests
             WorkflowIntegrator flow;
             Assert.Null(Run(copy, Request(), out flow));
             Assert.Equal(Body(flow.MessageRequest), Body(flow.MessageResponse));
+            Assert.True(WfHelpers.FindBinding(flow, CopyMessage.MessageInputProperty));
+            Assert.False(WfHelpers.FindBinding(flow, XPathInspector.MessageInputProperty));
 
             Assert.Contains("Missing InputMessage in the activity 'copy'", Run(copy.Replace("Path=MessageRequest", "Path=MessageResponse"), Request(), out flow).Message);
             Assert.Equal("MessageInput", Invalid(Xoml("<m:CopyMessage x:Name='copy' MessageInput='{x:Null}' />")).Single().PropertyName);

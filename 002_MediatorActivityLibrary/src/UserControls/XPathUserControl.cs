@@ -218,7 +218,8 @@ namespace MediatorActivityLibrary.UserControls
 
         protected override void DestroyHandle()
         {
-            Cleanup();
+            if (!this.RecreatingHandle)
+                Cleanup();
             base.DestroyHandle();
         }
 
@@ -258,7 +259,7 @@ namespace MediatorActivityLibrary.UserControls
                     {
                         continue;
                     }
-                    namespaces.Add(Key, Value);
+                    namespaces[Key] = Value;
                 }
                 return namespaces;
             }
