@@ -286,7 +286,7 @@ namespace ManageableServicesConsole
                 throw new Exception(string.Format("There is no 'service @name={0}' in the config resource", serviceName));
             XElement e = s.Descendants("endpoint").FirstOrDefault(delegate(XElement x)
             {
-                return x.Attribute("name").Value == endpointName;
+                return (string)x.Attribute("name") == endpointName;
             });
             if (e == null && bThrow)
                 throw new Exception(string.Format("There is no 'service @name={0}\\endpoint @name={1}' in the config resource", serviceName, endpointName));
@@ -319,7 +319,7 @@ namespace ManageableServicesConsole
             XElement clients = GetSection(config, "client");
             XElement e = clients.Descendants("endpoint").FirstOrDefault(delegate(XElement x)
             {
-                return x.Attribute("name").Value == endpointName;
+                return (string)x.Attribute("name") == endpointName;
             });
             if (e == null && bThrow)
                 throw new Exception(string.Format("There is no 'client\\endpoint @name={0}' in the config resource", endpointName));

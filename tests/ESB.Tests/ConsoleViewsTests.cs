@@ -354,6 +354,14 @@ namespace ESB.Tests
             Assert.NotNull(Fresh().Services.Single().config.Element("system.serviceModel").Element("services"));
             Answer(DialogResult.Yes, () => config.InvokeAction(Act(config, "ReloadConfig")));
             Assert.Contains("<services>", Notepad().GetCurrentXmlDocument);
+
+            // A stored config without <system.serviceModel>: a warning, and the document is shown to be mended.
+            service.config = XElement.Parse("<configuration><appSettings/></configuration>");
+            repository.SubmitChanges();
+            boxes.Clear();
+            Answer(DialogResult.Yes, () => config.InvokeAction(Act(config, "ReloadConfig")));
+            Assert.Equal(new[] { "Reload config", "Loading resource" }, boxes);
+            Assert.Contains("appSettings", Notepad().GetCurrentXmlDocument);
         }
 
         [Fact] // job 16
@@ -445,6 +453,11 @@ namespace ESB.Tests
             Notepad().LoadXmlDocument("<endpoint/>");
             Answer(DialogResult.Yes, () => outNode.InvokeAction(Act(outNode, "ReloadEndpoint")));
             Assert.Contains("127.0.0.1/y", Notepad().GetCurrentXmlDocument);
+
+            // An endpoint without a name, such as a metadata endpoint, is passed over by the lookup by name.
+            XElement unnamed = XElement.Parse("<configuration><system.serviceModel><services><service name='Order'><endpoint address='mex' binding='mexHttpBinding' contract='IMetadataExchange'/><endpoint name='in' address=''/></service></services><client><endpoint address='x'/><endpoint name='out' address='y'/></client></system.serviceModel></configuration>");
+            Assert.Equal("", (string)XConfigHelper.GetServiceEndpoint(unnamed, "Order", "in").Attribute("address"));
+            Assert.Equal("y", (string)XConfigHelper.GetClientEndpoint(unnamed, "out").Attribute("address"));
         }
     }
 }

@@ -66,9 +66,9 @@ namespace ManageableServicesConsole.Views
                     else
                         service.config.Element("system.serviceModel").Element("services").Element("service").SetAttributeValue("name", service.name);
 
-                    if (service.config.Element("system.serviceModel").Element("client") == null)
+                    if (service.config.Element("system.serviceModel") != null && service.config.Element("system.serviceModel").Element("client") == null)
                         service.config.Element("system.serviceModel").Element("services").AddAfterSelf(XElement.Parse(Templates.EmptyClient));
-                    if (service.config.Element("system.serviceModel").Element("bindings") == null)
+                    if (service.config.Element("system.serviceModel") != null && service.config.Element("system.serviceModel").Element("bindings") == null)
                         service.config.Element("system.serviceModel").Element("client").AddAfterSelf(XElement.Parse(Templates.EmptyBindings));
 
                     selectionControl.XmlNotepadForm.LoadXmlDocument(service.config.ToString());
