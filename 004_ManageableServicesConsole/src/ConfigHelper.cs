@@ -14,7 +14,10 @@ namespace ManageableServicesConsole
         /// <returns></returns>
         public static XElement GetConfig(RepositoryDataContext repository, Guid serviceId)
         {
-            XElement config = repository.Services.FirstOrDefault(e => e.id == serviceId).config;
+            Service service = repository.Services.FirstOrDefault(e => e.id == serviceId);
+            if (service == null)
+                throw new Exception(string.Format("There is no service id={0} in the repository", serviceId));
+            XElement config = service.config;
             if (config == null ||
                 config.Element("system.serviceModel") == null ||
                 config.Element("system.serviceModel").Element("services") == null)
@@ -204,7 +207,8 @@ namespace ManageableServicesConsole
         {
             if (config == null) throw new ArgumentNullException("config");
 
-            XElement bh = GetSection(config, "behaviors").Element("endpointBehaviors");
+            XElement bh = GetSection(config, "behaviors", bThrow);
+            if (bh != null) bh = bh.Element("endpointBehaviors");
             if (bh == null && bThrow)
                 throw new Exception("There is no 'behaviors\\endpointBehaviors' section in the config resource");
             return bh;
@@ -215,7 +219,8 @@ namespace ManageableServicesConsole
             if (config == null) throw new ArgumentNullException("config");
             if (string.IsNullOrEmpty(behaviorName)) throw new ArgumentNullException("behaviorName");
 
-            XElement endpointBehaviors = GetEndpointBehaviors(config);
+            XElement endpointBehaviors = GetEndpointBehaviors(config, bThrow);
+            if (endpointBehaviors == null) return null;
             // behaviors/endpointBehaviors/behavior<name=behaviorName
             XElement e = endpointBehaviors.Descendants("behavior").FirstOrDefault(delegate(XElement x)
             {

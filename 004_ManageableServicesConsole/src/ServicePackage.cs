@@ -97,7 +97,8 @@ namespace ManageableServicesConsole
                 PackagePart partContent = package.CreatePart(partUri, "application/zip");
                 using (FileStream fs = new FileStream(item.Location, FileMode.Open, FileAccess.Read)) 
                 {
-                    CopyStream(fs, partContent.GetStream());
+                    using (Stream partStream = partContent.GetStream())
+                        CopyStream(fs, partStream);
                     fs.Flush();
                 };
                 
@@ -133,7 +134,8 @@ namespace ManageableServicesConsole
                     if (!Directory.Exists(dPath)) Directory.CreateDirectory(Path.GetDirectoryName(path));
                     using (FileStream fs = File.Create(path))
                     {
-                        CopyStream(part.GetStream(), fs);
+                        using (Stream partStream = part.GetStream())
+                            CopyStream(partStream, fs);
                         fs.Flush();
                     }
                 }

@@ -140,6 +140,7 @@ namespace ManageableServicesConsole.ApplicationModel
                             (this.Tag as ManageableServicesConsole.Views.ServicesListView).Refresh();
                         }
                     }
+                    createServiceWizardForm.Dispose();
 
                     break;
             }

@@ -80,6 +80,7 @@ namespace ManageableServicesConsole.ApplicationModel
                             frm.ServiceInfo.AuthoringType,
                             versionScopeNode);
                     }
+                    frm.Dispose();
                     break;
             }
         }
