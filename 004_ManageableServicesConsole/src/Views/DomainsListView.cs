@@ -46,7 +46,7 @@ namespace ManageableServicesConsole.Views
             this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Created).ToString(), 130));
             this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Updated).ToString(), 130));
             this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Id).ToString(), -1));
-            this.Mode = MmcListViewMode.LargeIcon;
+            this.Mode = MmcListViewMode.Report;
             this.SelectionData.EnabledStandardVerbs = StandardVerbs.Properties;
 
             this.ScopeNode.Tag = this; // Set the view as the scope node tag. Used to get the View in OnAction. 
