@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -43,7 +42,7 @@ namespace ESB.Tests
             Message reply = base.ProcessMessage(message);
             ContextMessageProperty context;
             if (ContextMessageProperty.TryGet(message, out context))
-                new ContextMessageProperty(new Dictionary<string, string>(context.Context)).AddOrReplaceInMessage(reply);
+                context.AddOrReplaceInMessage(reply);
             return reply;
         }
     }
