@@ -1,6 +1,6 @@
 /*
  * The console's LINQ to SQL data context over the LocalRepository database (tables in
- * 003_LocalRepositoryService/Repository/LocalRepository.sql) and the entities that the other files of
+ * LocalRepositoryService/Repository/LocalRepository.sql) and the entities that the other files of
  * this folder do not hold: AppDomain, Endpoint, Operation and ProtectionLevel.
  */
 namespace ManageableServicesConsole
