@@ -1,6 +1,6 @@
 -- The LocalRepository database on SQL Server: the tables that the LINQ to SQL entities of LocalRepositoryService
 -- (dbo.Wsdl) and of the console map, and spBootstrapQuery that BootstrapService calls. The seed rows of
--- AuthoringTypes and ProtectionLevels are in 004_ManageableServicesConsole/Data/LocalRepository.xml.
+-- AuthoringTypes and ProtectionLevels are in ManageableServicesConsole/Data/LocalRepository.xml.
 CREATE TABLE dbo.AuthoringTypes (
     id tinyint NOT NULL PRIMARY KEY,
     authoringType ntext NOT NULL
