@@ -199,7 +199,7 @@ namespace WSTransferActivity
 			// Prepare the create response headers
 			List<AddressHeader> headers = new List<AddressHeader>();
 			headers.Add(AddressHeader.CreateAddressHeader("ResourceDescriptor", "http://servicebus.example/schemas/sb/2005/06/servicebus", ResourceDescriptor));
-			AddressHeaderCollection collection = new AddressHeaderCollection(new AddressHeaderCollection(headers));
+			AddressHeaderCollection collection = new AddressHeaderCollection(headers);
 
 
 			System.Uri uri = string.IsNullOrEmpty(ResourceUri)
