@@ -30,8 +30,7 @@ namespace LocalRepositoryService
         {
             get
             {
-                ServiceExtension ext = OperationContext.Current.Host.Extensions.Find<ServiceExtension>();
-                return ext;
+                return OperationContext.Current.Host.Extensions.Find<ServiceExtension>();
             }
         }
     }
