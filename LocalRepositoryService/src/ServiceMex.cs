@@ -23,7 +23,6 @@ namespace LocalRepositoryService
             XmlDocument xmlDoc = new XmlDocument();
             string relativePath = message.Headers.To.AbsolutePath;
             string name = message.Headers.To.Query.Trim(new char[] { '?' });
-            string fragment = message.Headers.To.Fragment.Trim(new char[] { '#' });
 
             if (relativePath == "/repository/mex" && !String.IsNullOrEmpty(name))
             {
