@@ -127,9 +127,8 @@ namespace MediatorActivityLibrary
                             }
                             EsbTrace.Event(TraceEventType.Verbose, 0, "Create '{0}' output message", MessageOutputVersion.ToString());
 
-                            XmlDictionaryReader d = XmlDictionaryReader.CreateTextReader(newStream, XmlDictionaryReaderQuotas.Max);
-                            Message msg = Message.CreateMessage(d, Int32.MaxValue, messageVersion);
-                            MessageOutput = msg;
+                            XmlDictionaryReader outputReader = XmlDictionaryReader.CreateTextReader(newStream, XmlDictionaryReaderQuotas.Max);
+                            MessageOutput = Message.CreateMessage(outputReader, Int32.MaxValue, messageVersion);
                         }
 
                         catch (Exception ex)
