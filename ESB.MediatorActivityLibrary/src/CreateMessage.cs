@@ -246,9 +246,9 @@ namespace MediatorActivityLibrary
 
             if (e.Member.Name == "MediatorName")
             {
-                CreateMessage Activity = (CreateMessage)this.Activity;
+                CreateMessage activity = (CreateMessage)this.Activity;
                 //remove all items from the parameters collection
-                Activity.Parameters.Clear();
+                activity.Parameters.Clear();
 
                 //get mediator and get all XslParameters
                 string mediatorName = (string)e.NewValue;
@@ -263,7 +263,7 @@ namespace MediatorActivityLibrary
                             {
                                 foreach (XmlQualifiedName param in parameterList)
                                 {
-                                    Activity.Parameters.Add(
+                                    activity.Parameters.Add(
                                         new WorkflowParameterBinding()
                                         {
                                             ParameterName = param.Name
