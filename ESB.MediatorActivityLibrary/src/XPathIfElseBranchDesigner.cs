@@ -38,7 +38,6 @@ namespace MediatorActivityLibrary
                 // only open XPath for Root and the Body
                 if (activity.MatchElement == MatchElementType.Root || activity.MatchElement == MatchElementType.Body)
                 {
-                    var ifElse = this.activity.Parent as XPathIfElse;
                     var nss = new Dictionary<string, string>();
                     foreach (var ns in activity.Namespaces)
                     {

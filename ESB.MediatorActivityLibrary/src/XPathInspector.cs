@@ -220,7 +220,6 @@ namespace MediatorActivityLibrary
                 {
                     if (activity.MatchElement == MatchElementType.Root || activity.MatchElement == MatchElementType.Body)
                     {
-                        XPathIfElse xpath = activity.Parent as XPathIfElse;
                         Dictionary<string, string> ns = new Dictionary<string, string>();
 
                         string key;
