@@ -36,7 +36,7 @@ namespace MediatorActivityLibrary
             WorkflowParameterBinding binding = GetBinding(component);
             if (binding == null)
                 return null;
-            return (object)binding.GetBinding(WorkflowParameterBinding.ValueProperty) ?? binding.Value;
+            return binding.GetBinding(WorkflowParameterBinding.ValueProperty) ?? binding.Value;
         }
 
         public override void SetValue(object component, object value)
