@@ -57,7 +57,7 @@ namespace MediatorActivityLibrary
             // is reported however many such children exist.
             foreach (Activity enabledActivity in xpathIfElse.EnabledActivities)
             {
-                if (!((enabledActivity is XPathIfElseBranch)))
+                if (!(enabledActivity is XPathIfElseBranch))
                 {
                     errors.Add(new ValidationError("ConditionalDeclNotAllConditionalBranchDecl", 1293));
                     return errors;
