@@ -127,9 +127,8 @@ namespace MediatorActivityLibrary
                             }
                             EsbTrace.Event(TraceEventType.Verbose, 0, "Create '{0}' output message", MessageOutputVersion.ToString());
 
-                            XmlDictionaryReader d = XmlDictionaryReader.CreateTextReader(newStream, XmlDictionaryReaderQuotas.Max);
-                            Message msg = Message.CreateMessage(d, Int32.MaxValue, messageVersion);
-                            MessageOutput = msg;
+                            XmlDictionaryReader outputReader = XmlDictionaryReader.CreateTextReader(newStream, XmlDictionaryReaderQuotas.Max);
+                            MessageOutput = Message.CreateMessage(outputReader, Int32.MaxValue, messageVersion);
                         }
 
                         catch (Exception ex)
@@ -247,9 +246,9 @@ namespace MediatorActivityLibrary
 
             if (e.Member.Name == "MediatorName")
             {
-                CreateMessage Activity = (CreateMessage)this.Activity;
+                CreateMessage activity = (CreateMessage)this.Activity;
                 //remove all items from the parameters collection
-                Activity.Parameters.Clear();
+                activity.Parameters.Clear();
 
                 //get mediator and get all XslParameters
                 string mediatorName = (string)e.NewValue;
@@ -264,7 +263,7 @@ namespace MediatorActivityLibrary
                             {
                                 foreach (XmlQualifiedName param in parameterList)
                                 {
-                                    Activity.Parameters.Add(
+                                    activity.Parameters.Add(
                                         new WorkflowParameterBinding()
                                         {
                                             ParameterName = param.Name
