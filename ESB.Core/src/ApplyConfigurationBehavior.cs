@@ -59,13 +59,13 @@ namespace ESB
             {
                 for (IEnumerator iter = Extensions.GetEnumerator(); iter.MoveNext(); )
                 {
-                    ApplyConfigurationElement c = iter.Current as ApplyConfigurationElement;
+                    ApplyConfigurationElement element = iter.Current as ApplyConfigurationElement;
                     try
                     {
                         // Type.GetType resolves a bare name only in the calling assembly and
                         // mscorlib, so types elsewhere need an assembly-qualified name in the type
                         // attribute.
-                        Type type = Type.GetType(c.Type);
+                        Type type = Type.GetType(element.Type);
                         if (type != null)
                         {
                             EsbTrace.Event(TraceEventType.Verbose, 0, "ApplyConfiguration extension, type='{0}'", type.FullName);
@@ -81,7 +81,7 @@ namespace ESB
                         // Any failure, including an unresolved type, is rethrown as
                         // InvalidOperationException naming the service and the type, with the
                         // cause as inner exception. Extensions later in the list are then not run.
-                        throw new InvalidOperationException(String.Format("ApplyConfiguration extension failed in the service '{0}' for type '{1}'", config.Name, c.Type), e);
+                        throw new InvalidOperationException(String.Format("ApplyConfiguration extension failed in the service '{0}' for type '{1}'", config.Name, element.Type), e);
                     }
                 }
             }
