@@ -25,7 +25,7 @@ namespace ESB
 		{
 		}
 
-		public void ApplyClientBehavior(ServiceEndpoint serviceEndpoint, ClientRuntime behavior)
+		public void ApplyClientBehavior(ServiceEndpoint serviceEndpoint, ClientRuntime clientRuntime)
 		{
 			// Each client runtime gets its own inspector, copying ServiceExtension at this moment.
 			// ServiceExtension must therefore be set before WCF applies the behavior; later
@@ -35,7 +35,7 @@ namespace ESB
 				ServiceEndpoint = serviceEndpoint,
 				ServiceExtension = this.ServiceExtension
 			};
-			behavior.MessageInspectors.Add(inspector);
+			clientRuntime.MessageInspectors.Add(inspector);
 
 			Trace.WriteLine(string.Format("[{0}] TraceMessageInspector has been added, endpoint = '{1}', address = {2}",
 				ServiceExtension != null ? ServiceExtension.ToString() : "?", serviceEndpoint.Name, serviceEndpoint.Address.Uri.AbsolutePath));
