@@ -17,8 +17,8 @@ namespace ESB
         {
             get
             {
-                string machineName = LocalRepositorySection.GetSection.HostMetadata.HostName;
-                return String.Format("contains(., 'Loader/{0}') or contains(., 'Reboot/{0}') or contains(., 'Reboot/*')", machineName);
+                string hostName = LocalRepositorySection.GetSection.HostMetadata.HostName;
+                return String.Format("contains(., 'Loader/{0}') or contains(., 'Reboot/{0}') or contains(., 'Reboot/*')", hostName);
             }
         }
 	}
