@@ -137,13 +137,10 @@ namespace ESB
 
         object IOperationInvoker.Invoke(object instance, object[] inputs, out object[] outputs)
         {
-            object returnValue = null;
             outputs = new object[0];
 
             // The inner invoker assigns outputs, replacing the empty array set just above.
-            returnValue = InnerOperationInvoker.Invoke(instance, inputs, out outputs);
-
-            return returnValue;
+            return InnerOperationInvoker.Invoke(instance, inputs, out outputs);
         }
 
         IAsyncResult IOperationInvoker.InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state)
