@@ -73,10 +73,7 @@ namespace ESB
         protected override object CreateBehavior()
         {
             // Each call creates a new behavior that carries the configured operation name.
-            CreateWorkflowEndpointBehavior behavior =
-                new CreateWorkflowEndpointBehavior() { Operation = Operation };
-
-            return behavior;
+            return new CreateWorkflowEndpointBehavior() { Operation = Operation };
         }
 
         public override Type BehaviorType
