@@ -37,8 +37,7 @@ namespace ESB
             {
                 foreach (EndpointDispatcher ed in cd.Endpoints)
                 {
-                    TraceContextMessageInspector traceContextMessageInspector = new TraceContextMessageInspector();
-                    ed.DispatchRuntime.MessageInspectors.Add(traceContextMessageInspector);
+                    ed.DispatchRuntime.MessageInspectors.Add(new TraceContextMessageInspector());
                     System.Diagnostics.Trace.WriteLine(String.Format("TraceMessageServiceInspector has been added, service '{0}', address = '{1}'", 
                         serviceHostBase.Description.Name, ed.EndpointAddress.Uri.AbsoluteUri));
                 }
