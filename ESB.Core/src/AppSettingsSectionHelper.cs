@@ -22,8 +22,7 @@ namespace ESB
 
         protected override void DeserializeSection(XmlReader reader)
         {
-            Type type = typeof(ConfigurationSection);
-            MethodInfo methodInfoDeserializeElement = type.GetMethod("DeserializeElement", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo methodInfoDeserializeElement = typeof(ConfigurationSection).GetMethod("DeserializeElement", BindingFlags.NonPublic | BindingFlags.Instance);
             // The wrapped content must start with a configuration element; ReadToFollowing then
             // skips everything before appSettings.
             reader.ReadStartElement("configuration");
