@@ -88,24 +88,24 @@ namespace ManageableServicesConsole
         public static void HideServiceVersionNode(ScopeNode parent, string topic, string name, string version)
         {
 
-            ServicesNode serviceNode = parent as ServicesNode;
-            if (serviceNode == null)
+            ServicesNode servicesNode = parent as ServicesNode;
+            if (servicesNode == null)
             {
-                ScopeNode aaa = parent;
-                while (aaa!=null)
+                ScopeNode ancestor = parent;
+                while (ancestor!=null)
                 {
-                    if (aaa is ServicesNode)
+                    if (ancestor is ServicesNode)
                     {
-                        serviceNode = aaa as ServicesNode;
+                        servicesNode = ancestor as ServicesNode;
                         break;
                     }
-                    aaa = aaa.Parent;
+                    ancestor = ancestor.Parent;
                 }
             }
 
-            if (serviceNode != null)
+            if (servicesNode != null)
             {
-                TopicNode topicNode = GetChildNode<TopicNode>(serviceNode, topic);
+                TopicNode topicNode = GetChildNode<TopicNode>(servicesNode, topic);
                 if (topicNode != null)
                 {
                     ServiceNode serviceChildNode = GetChildNode<ServiceNode>(topicNode, name);
@@ -120,7 +120,7 @@ namespace ManageableServicesConsole
                                 topicNode.Children.Remove(serviceChildNode);
                                 if (topicNode.Children.Count == 0)
                                 {
-                                    serviceNode.Children.Remove(topicNode);
+                                    servicesNode.Children.Remove(topicNode);
                                 }
                             }
                         }
