@@ -37,15 +37,15 @@ namespace ManageableServicesConsole.Views
             // to 3, TraceLevel is 4, Description is 5, Created is 6, Updated is 7 and Id is 8.
             this.Columns[0].Title = "Name";
             this.Columns[0].SetWidth(160);
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Version).ToString(), 52));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.LogMalformedMessages).ToString(), 100));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.LogMessagesAtServiceLevel).ToString(), 100));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.LogMessagesAtTransportLevel).ToString(), 100));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.TraceLevel).ToString(), -1));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Description).ToString(), 220));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Created).ToString(), 130));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Updated).ToString(), 130));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Id).ToString(), -1));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Version.ToString(), 52));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.LogMalformedMessages.ToString(), 100));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.LogMessagesAtServiceLevel.ToString(), 100));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.LogMessagesAtTransportLevel.ToString(), 100));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.TraceLevel.ToString(), -1));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Description.ToString(), 220));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Created.ToString(), 130));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Updated.ToString(), 130));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Id.ToString(), -1));
             this.Mode = MmcListViewMode.Report;
             this.SelectionData.EnabledStandardVerbs = StandardVerbs.Properties;
 
@@ -71,7 +71,7 @@ namespace ManageableServicesConsole.Views
             // Clear the result pane.
             this.ResultNodes.Clear();
 
-            RepositoryDataContext dataContext = (this.SnapIn as LocalRepositorySnapIn).Repository as RepositoryDataContext;
+            RepositoryDataContext dataContext = (this.SnapIn as LocalRepositorySnapIn).Repository;
 
             IQueryable<AppDomain> domains = null;
 
