@@ -165,7 +165,7 @@ namespace ManageableServicesConsole.Views
                             string selectedDomainName = selectedResultNode.DisplayName;
                             // Index 0 is the Version sub-item, because the name lives in
                             // DisplayName rather than in the sub-items.
-                            string selectedDomainVersion = selectedResultNode.SubItemDisplayNames[0];
+                            string selectedDomainVersion = selectedResultNode.SubItemDisplayNames[(int)DomainsColumnNames.Version];
 
                             if (this.ScopeNode is ApplicationVersionNode)
                             {
@@ -189,7 +189,7 @@ namespace ManageableServicesConsole.Views
                                 DomainVersionNode newNode = SnapInHelper.GetChildNode<DomainVersionNode>(this.ScopeNode, selectedDomainVersion);
                                 if (newNode == null)
                                 {
-                                    newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[8]);
+                                    newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[(int)DomainsColumnNames.Id]);
                                     newNode.DisplayName = selectedDomainVersion;
                                     this.ScopeNode.Children.Add(newNode);
                                 }
@@ -205,7 +205,7 @@ namespace ManageableServicesConsole.Views
                                 DomainVersionNode newNode = SnapInHelper.GetChildNode<DomainVersionNode>(DomainNode, selectedDomainVersion);
                                 if (newNode == null)
                                 {
-                                    newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[8]);
+                                    newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[(int)DomainsColumnNames.Id]);
                                     newNode.DisplayName = selectedDomainVersion;
                                     DomainNode.Children.Add(newNode);
                                 }
