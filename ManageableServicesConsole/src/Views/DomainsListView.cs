@@ -201,13 +201,13 @@ namespace ManageableServicesConsole.Views
                                 // The domain node is looked up by name and created if absent. Its
                                 // version child is then found or created the same way as in the
                                 // DomainNode case, so a two-level path exists before selection.
-                                DomainNode DomainNode = SnapInHelper.GetOrCreateNode<DomainNode>(this.ScopeNode, selectedDomainName);
-                                DomainVersionNode newNode = SnapInHelper.GetChildNode<DomainVersionNode>(DomainNode, selectedDomainVersion);
+                                DomainNode domainNode = SnapInHelper.GetOrCreateNode<DomainNode>(this.ScopeNode, selectedDomainName);
+                                DomainVersionNode newNode = SnapInHelper.GetChildNode<DomainVersionNode>(domainNode, selectedDomainVersion);
                                 if (newNode == null)
                                 {
                                     newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[(int)DomainsColumnNames.Id]);
                                     newNode.DisplayName = selectedDomainVersion;
-                                    DomainNode.Children.Add(newNode);
+                                    domainNode.Children.Add(newNode);
                                 }
 
                                 this.SelectScopeNode(newNode);
