@@ -17,13 +17,13 @@ namespace ManageableServicesConsole.ApplicationModel
             viewDesc.ViewType = typeof(DomainsListView);
             viewDesc.Options = MmcListViewOptions.ExcludeScopeNodes | MmcListViewOptions.SingleSelect;
 
-            FormViewDescription viewDesc1 = new FormViewDescription();
-            viewDesc1.DisplayName = "Add New Version";
-            viewDesc1.ViewType = typeof(DomainFormView);
-            viewDesc1.ControlType = typeof(DomainControl);
+            FormViewDescription formViewDesc = new FormViewDescription();
+            formViewDesc.DisplayName = "Add New Version";
+            formViewDesc.ViewType = typeof(DomainFormView);
+            formViewDesc.ControlType = typeof(DomainControl);
 
             ViewDescriptions.Add(viewDesc);
-            ViewDescriptions.Add(viewDesc1);
+            ViewDescriptions.Add(formViewDesc);
 
             ViewDescriptions.DefaultIndex = 0;
 
@@ -128,12 +128,12 @@ namespace ManageableServicesConsole.ApplicationModel
 
             try 
             {
-                IOrderedQueryable<AppDomain> queryVersions1 = from ad in ((LocalRepositorySnapIn)SnapIn).Repository.AppDomains
+                IOrderedQueryable<AppDomain> queryVersions = from ad in ((LocalRepositorySnapIn)SnapIn).Repository.AppDomains
                                                               where ad.name == this.DisplayName
                                                               orderby ad.name, ad.version
                                                               select ad;
 
-                foreach (AppDomain e in queryVersions1)
+                foreach (AppDomain e in queryVersions)
                 {
                     DomainVersionNode child = new DomainVersionNode(e.id.ToString());
 
