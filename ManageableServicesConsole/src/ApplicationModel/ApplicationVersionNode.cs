@@ -23,14 +23,14 @@ namespace ManageableServicesConsole.ApplicationModel
             formDescription.ViewType = typeof(ManageableServicesConsole.Views.ApplicationFormView); //Defines instance class who will handle FormView events for assigned control
             formDescription.ControlType = typeof(ManageableServicesConsole.Views.ApplicationControl); //Defines control which should be used for content in the view form
 
-            FormViewDescription formDescription2 = new FormViewDescription();
-            formDescription2.DisplayName = "Create Package";
-            formDescription2.ViewType = typeof(ManageableServicesConsole.Views.ApplicationPackageFormView); //Defines instance class who will handle FormView events for assigned control
-            formDescription2.ControlType = typeof(ManageableServicesConsole.Views.ApplicationPackageControl); //Defines control which should be used for content in the view form
+            FormViewDescription packageFormDescription = new FormViewDescription();
+            packageFormDescription.DisplayName = "Create Package";
+            packageFormDescription.ViewType = typeof(ManageableServicesConsole.Views.ApplicationPackageFormView); //Defines instance class who will handle FormView events for assigned control
+            packageFormDescription.ControlType = typeof(ManageableServicesConsole.Views.ApplicationPackageControl); //Defines control which should be used for content in the view form
 
             ViewDescriptions.Add(viewDescription);
             ViewDescriptions.Add(formDescription);
-            ViewDescriptions.Add(formDescription2);
+            ViewDescriptions.Add(packageFormDescription);
             ViewDescriptions.DefaultIndex = 0;
             EnabledStandardVerbs = StandardVerbs.Delete | StandardVerbs.Refresh;
         }
