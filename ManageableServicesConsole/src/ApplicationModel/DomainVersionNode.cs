@@ -156,18 +156,18 @@ namespace ManageableServicesConsole.ApplicationModel
             {
                 Table<GroupOfService> groups = (SnapIn as LocalRepositorySnapIn).Repository.GroupOfServices;
                 var result = from s in groups where s.appDomainId == new Guid(DomainId) orderby s.priority select s;
-                foreach (GroupOfService service in result)
+                foreach (GroupOfService groupOfService in result)
                 {
                     // The authoring type text is parsed case-insensitively, and a value that
                     // matches no AuthoringType member throws, which ends the loop; an unset update
                     // time becomes an empty string.
-                    var _service = from s in (SnapIn as LocalRepositorySnapIn).Repository.Services where s.id == service.serviceId select new ServiceInfo { Id = s.id.ToString(), Name = s.name, Topic = s.topic, Version = s.version, BaseAddresses = s.baseAddresses, CreatedDT = Convert.ToString(s.createdDT), UpdatedDT = s.updatedDT == null ? string.Empty : s.updatedDT.ToString(), Description = s.description, AuthoringType = (AuthoringType)Enum.Parse(typeof(AuthoringType), s.AuthoringTypes.authoringType, true), IsTemplate = s.isTemplate };
+                    var serviceInfo = from s in (SnapIn as LocalRepositorySnapIn).Repository.Services where s.id == groupOfService.serviceId select new ServiceInfo { Id = s.id.ToString(), Name = s.name, Topic = s.topic, Version = s.version, BaseAddresses = s.baseAddresses, CreatedDT = Convert.ToString(s.createdDT), UpdatedDT = s.updatedDT == null ? string.Empty : s.updatedDT.ToString(), Description = s.description, AuthoringType = (AuthoringType)Enum.Parse(typeof(AuthoringType), s.AuthoringTypes.authoringType, true), IsTemplate = s.isTemplate };
                     // A grouping whose service row is missing yields an empty result and is
                     // skipped, and each FirstOrDefault or First call runs the query again.
-                    if (_service.FirstOrDefault() != null)
+                    if (serviceInfo.FirstOrDefault() != null)
                     {
-                        ServiceVersionNode node = new ServiceVersionNode(_service.First());
-                        node.DisplayName = string.Format("{0} ({1})", _service.First().Name, _service.First().Version);
+                        ServiceVersionNode node = new ServiceVersionNode(serviceInfo.First());
+                        node.DisplayName = string.Format("{0} ({1})", serviceInfo.First().Name, serviceInfo.First().Version);
                         Children.Add(node);
                     }
                 }
