@@ -69,12 +69,12 @@ namespace ManageableServicesConsole.ApplicationModel
                 // The node's position among its siblings decides which moves are offered. With
                 // three siblings, index 0 gets only Priority Down, index 2 only Priority Up, and
                 // index 1 both.
-                int domainVersionNodeIndex = this.Parent.Children.IndexOf(this);
+                int nodeIndex = this.Parent.Children.IndexOf(this);
 
-                if (domainVersionNodeIndex > 0)
+                if (nodeIndex > 0)
                     this.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Priority Up", "Change a runtime priority in order of creating service", 0, "PriorityUpService"));
 
-                if (domainVersionNodeIndex < this.Parent.Children.Count - 1)
+                if (nodeIndex < this.Parent.Children.Count - 1)
                     this.ActionsPaneItems.Add(new Microsoft.ManagementConsole.Action("Priority Down", "Change a runtime priority in order of creating service", 0, "PriorityDownService"));
             }
         }
