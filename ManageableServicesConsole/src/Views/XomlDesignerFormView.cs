@@ -125,9 +125,9 @@ namespace ManageableServicesConsole.Views
                     }
                 }
             }
-            catch (WorkflowValidationFailedException ex0)
+            catch (WorkflowValidationFailedException validationException)
             {
-                foreach (ValidationError error in ex0.Errors)
+                foreach (ValidationError error in validationException.Errors)
                 {
                     errors.AppendLine(error.ErrorText);
                     errors.AppendLine();
