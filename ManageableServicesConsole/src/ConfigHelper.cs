@@ -189,11 +189,11 @@ namespace ManageableServicesConsole
             if (string.IsNullOrEmpty(binding)) throw new ArgumentNullException("binding");
             if (string.IsNullOrEmpty(bindingName)) throw new ArgumentNullException("bindingName");
 
-            var client = config.Descendants("endpoint")
+            var endpoints = config.Descendants("endpoint")
                                .Where(e => (string)e.Attribute("binding") == binding
                                          && (string)e.Attribute("bindingConfiguration") == bindingName);
 
-            return (client != null && client.Count() > 1) ? true : false;
+            return (endpoints != null && endpoints.Count() > 1) ? true : false;
         }
         #endregion Binding
 
@@ -237,16 +237,16 @@ namespace ManageableServicesConsole
             if (config == null) throw new ArgumentNullException("config");
 
             List<string> behaviorNames = new List<string>();
-            XElement bindings = GetEndpointBehaviors(config, false);
+            XElement endpointBehaviors = GetEndpointBehaviors(config, false);
 
-            if (bindings != null)
+            if (endpointBehaviors != null)
             {
                 // Get the available endpoint behaviors
-                IEnumerable<XElement> addedBindings = bindings.Descendants("behavior")
+                IEnumerable<XElement> addedBehaviors = endpointBehaviors.Descendants("behavior")
                                                         .Where(e => e.Attribute("name") != null);
-                if (addedBindings != null)
+                if (addedBehaviors != null)
                 {
-                    foreach (XElement b in addedBindings)
+                    foreach (XElement b in addedBehaviors)
                     {
                         behaviorNames.Add(b.Attribute("name").Value);
                     }
