@@ -224,13 +224,13 @@ namespace ManageableServicesConsole.Views
                             
                             if (result == DialogResult.Yes)
                             {
-                                string selectedServiceName = base.SelectedNodes[0].SubItemDisplayNames[0];
-                                string selectedServiceTopic = base.SelectedNodes[0].DisplayName;
+                                string selectedServiceTopic = base.SelectedNodes[0].SubItemDisplayNames[0];
+                                string selectedServiceName = base.SelectedNodes[0].DisplayName;
                                 string selectedServiceVersion = base.SelectedNodes[0].SubItemDisplayNames[1];
                                 string selectedServiceId = base.SelectedNodes[0].SubItemDisplayNames[8];
 
-                                SnapInHelper.HideServiceVersionNode(this.ScopeNode, selectedServiceName, 
-                                    selectedServiceTopic, selectedServiceVersion);
+                                SnapInHelper.HideServiceVersionNode(this.ScopeNode, selectedServiceTopic, 
+                                    selectedServiceName, selectedServiceVersion);
                                 
                                 var repository = ((LocalRepositorySnapIn)this.SnapIn).Repository;
                                 using (var transaction = new System.Transactions.TransactionScope())
@@ -244,8 +244,8 @@ namespace ManageableServicesConsole.Views
                                         repository.GroupOfEndpoints.DeleteAllOnSubmit(gEndpoints);
 
                                     //Delete needed template state
-                                    var e_zeta = repository.Services.FirstOrDefault(e => e.id == serviceId);
-                                    if (e_zeta != null) repository.Services.DeleteOnSubmit(e_zeta);
+                                    var service = repository.Services.FirstOrDefault(e => e.id == serviceId);
+                                    if (service != null) repository.Services.DeleteOnSubmit(service);
 
                                     repository.SubmitChanges();
                                     transaction.Complete();
