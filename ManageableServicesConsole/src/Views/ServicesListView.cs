@@ -154,7 +154,7 @@ namespace ManageableServicesConsole.Views
                 base.SelectionData.ActionsPaneItems.Add(
                         new Action("Show Selected", "Show selected service.", -1,
                             "ShowSelected"));
-                if (Convert.ToBoolean (base.SelectedNodes[0].SubItemDisplayNames[7] ))
+                if (Convert.ToBoolean (base.SelectedNodes[0].SubItemDisplayNames[(int)ServiceColumnNames.IsTemplate] ))
                 {
                     base.SelectionData.ActionsPaneItems.Add(
                         new Action("Delete Selected Template", "Delete selected template from repository.", -1,
@@ -192,20 +192,20 @@ namespace ManageableServicesConsole.Views
                             ServiceInfo si = new ServiceInfo()
                             {
                                 Name = selectedOne.DisplayName,
-                                Topic = selectedOne.SubItemDisplayNames[0],
-                                Version = selectedOne.SubItemDisplayNames[1],
-                                BaseAddresses = selectedOne.SubItemDisplayNames[2],
-                                CreatedDT = selectedOne.SubItemDisplayNames[4],
-                                UpdatedDT = selectedOne.SubItemDisplayNames[5],
+                                Topic = selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.Topic],
+                                Version = selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.Version],
+                                BaseAddresses = selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.BaseAddresses],
+                                CreatedDT = selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.Created],
+                                UpdatedDT = selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.Updated],
                                 AuthoringType = (AuthoringType)Enum.Parse (typeof (AuthoringType), 
-                                                selectedOne.SubItemDisplayNames[6]),   
-                                Description = selectedOne.SubItemDisplayNames[3],
-                                Id = selectedOne.SubItemDisplayNames[8],                             
-                                IsTemplate =  Convert.ToBoolean(selectedOne.SubItemDisplayNames[7]),
+                                                selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.Authoring]),   
+                                Description = selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.Description],
+                                Id = selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.Id],                             
+                                IsTemplate =  Convert.ToBoolean(selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.IsTemplate]),
                             };
 
                             AuthoringType selectedServiceType = 
-                                (AuthoringType)Enum.Parse(typeof(AuthoringType), selectedOne.SubItemDisplayNames[6]);
+                                (AuthoringType)Enum.Parse(typeof(AuthoringType), selectedOne.SubItemDisplayNames[(int)ServiceColumnNames.Authoring]);
 
                             ScopeNode selectedService =
                                 SnapInHelper.SelectServiceVersionNode(this.ScopeNode, si);
@@ -224,10 +224,10 @@ namespace ManageableServicesConsole.Views
                             
                             if (result == DialogResult.Yes)
                             {
-                                string selectedServiceTopic = base.SelectedNodes[0].SubItemDisplayNames[0];
+                                string selectedServiceTopic = base.SelectedNodes[0].SubItemDisplayNames[(int)ServiceColumnNames.Topic];
                                 string selectedServiceName = base.SelectedNodes[0].DisplayName;
-                                string selectedServiceVersion = base.SelectedNodes[0].SubItemDisplayNames[1];
-                                string selectedServiceId = base.SelectedNodes[0].SubItemDisplayNames[8];
+                                string selectedServiceVersion = base.SelectedNodes[0].SubItemDisplayNames[(int)ServiceColumnNames.Version];
+                                string selectedServiceId = base.SelectedNodes[0].SubItemDisplayNames[(int)ServiceColumnNames.Id];
 
                                 SnapInHelper.HideServiceVersionNode(this.ScopeNode, selectedServiceTopic, 
                                     selectedServiceName, selectedServiceVersion);
