@@ -30,7 +30,7 @@ namespace ManageableServicesConsole.Views
             selectionControl = (ApplicationControl)Control;
             // Set the focus
             selectionControl.Focus();
-            selectionControl.RaiseEventOnRefresh += (EventHandler)delegate(object e, EventArgs g) { selectionControl.RefreshAppList(); };
+            selectionControl.RaiseEventOnRefresh += delegate(object e, EventArgs g) { selectionControl.RefreshAppList(); };
         }
 
         #endregion

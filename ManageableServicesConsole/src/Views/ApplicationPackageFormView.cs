@@ -34,7 +34,7 @@ namespace ManageableServicesConsole.Views
             selectionControl = (ManageableServicesConsole.UserControls.ApplicationPackageUserControl)Control;
             // Set the focus
             selectionControl.Focus();
-            selectionControl.RaiseEventOnFinish += (EventHandler)delegate(object e, EventArgs g)
+            selectionControl.RaiseEventOnFinish += delegate(object e, EventArgs g)
             {
                 // Select the resource
                 SelectScopeNode(ScopeNode);
