@@ -37,15 +37,15 @@ namespace ManageableServicesConsole.Views
             // to 3, TraceLevel is 4, Description is 5, Created is 6, Updated is 7 and Id is 8.
             this.Columns[0].Title = "Name";
             this.Columns[0].SetWidth(160);
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Version).ToString(), 52));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.LogMalformedMessages).ToString(), 100));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.LogMessagesAtServiceLevel).ToString(), 100));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.LogMessagesAtTransportLevel).ToString(), 100));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.TraceLevel).ToString(), -1));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Description).ToString(), 220));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Created).ToString(), 130));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Updated).ToString(), 130));
-            this.Columns.Add(new MmcListViewColumn(((DomainsColumnNames)DomainsColumnNames.Id).ToString(), -1));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Version.ToString(), 52));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.LogMalformedMessages.ToString(), 100));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.LogMessagesAtServiceLevel.ToString(), 100));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.LogMessagesAtTransportLevel.ToString(), 100));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.TraceLevel.ToString(), -1));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Description.ToString(), 220));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Created.ToString(), 130));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Updated.ToString(), 130));
+            this.Columns.Add(new MmcListViewColumn(DomainsColumnNames.Id.ToString(), -1));
             this.Mode = MmcListViewMode.Report;
             this.SelectionData.EnabledStandardVerbs = StandardVerbs.Properties;
 
@@ -71,7 +71,7 @@ namespace ManageableServicesConsole.Views
             // Clear the result pane.
             this.ResultNodes.Clear();
 
-            RepositoryDataContext dataContext = (this.SnapIn as LocalRepositorySnapIn).Repository as RepositoryDataContext;
+            RepositoryDataContext dataContext = (this.SnapIn as LocalRepositorySnapIn).Repository;
 
             IQueryable<AppDomain> domains = null;
 
@@ -165,7 +165,7 @@ namespace ManageableServicesConsole.Views
                             string selectedDomainName = selectedResultNode.DisplayName;
                             // Index 0 is the Version sub-item, because the name lives in
                             // DisplayName rather than in the sub-items.
-                            string selectedDomainVersion = selectedResultNode.SubItemDisplayNames[0];
+                            string selectedDomainVersion = selectedResultNode.SubItemDisplayNames[(int)DomainsColumnNames.Version];
 
                             if (this.ScopeNode is ApplicationVersionNode)
                             {
@@ -189,7 +189,7 @@ namespace ManageableServicesConsole.Views
                                 DomainVersionNode newNode = SnapInHelper.GetChildNode<DomainVersionNode>(this.ScopeNode, selectedDomainVersion);
                                 if (newNode == null)
                                 {
-                                    newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[8]);
+                                    newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[(int)DomainsColumnNames.Id]);
                                     newNode.DisplayName = selectedDomainVersion;
                                     this.ScopeNode.Children.Add(newNode);
                                 }
@@ -201,13 +201,13 @@ namespace ManageableServicesConsole.Views
                                 // The domain node is looked up by name and created if absent. Its
                                 // version child is then found or created the same way as in the
                                 // DomainNode case, so a two-level path exists before selection.
-                                DomainNode DomainNode = SnapInHelper.GetOrCreateNode<DomainNode>(this.ScopeNode, selectedDomainName);
-                                DomainVersionNode newNode = SnapInHelper.GetChildNode<DomainVersionNode>(DomainNode, selectedDomainVersion);
+                                DomainNode domainNode = SnapInHelper.GetOrCreateNode<DomainNode>(this.ScopeNode, selectedDomainName);
+                                DomainVersionNode newNode = SnapInHelper.GetChildNode<DomainVersionNode>(domainNode, selectedDomainVersion);
                                 if (newNode == null)
                                 {
-                                    newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[8]);
+                                    newNode = new DomainVersionNode(selectedResultNode.SubItemDisplayNames[(int)DomainsColumnNames.Id]);
                                     newNode.DisplayName = selectedDomainVersion;
-                                    DomainNode.Children.Add(newNode);
+                                    domainNode.Children.Add(newNode);
                                 }
 
                                 this.SelectScopeNode(newNode);
