@@ -2,7 +2,9 @@
  * Example host's resources of the Transfer workflow: a child of its WSRT_Create, WSRT_Get, WSRT_Put and
  * WSRT_Delete that keeps in memory the body a Create received under the ResourceDescriptor that Create
  * answers, adds the kept body to a Get's Results for the descriptor of the request, replaces it on Put and
- * drops it on Delete. A Get of an unknown resource fails.
+ * drops it on Delete. A Get of an unknown resource fails. A WS-RT request's body is read by WSTransfer
+ * alone: its Create keeps an empty representation, its Put leaves the kept one as it is, and its Get's
+ * expressions are not evaluated (its one Result is the kept representation).
  */
 using System;
 using System.Collections.Generic;
@@ -24,9 +26,12 @@ namespace EsbHost.Transfer
             lock (resources)
             {
                 if (Parent is WSRT_Create)
-                    resources[Key(((WSRT_Create)Parent).ResourceDescriptor)] = Body(((WSRT_Create)Parent).MessageRequest);
+                    resources[Key(((WSRT_Create)Parent).ResourceDescriptor)] = ((WSRT_Create)Parent).CreateRequest.IsResourceTransfer ? null : Body(((WSRT_Create)Parent).MessageRequest);
                 else if (Parent is WSRT_Put)
-                    resources[Key(((WSRT_Put)Parent).ResourceDescriptor)] = Body(((WSRT_Put)Parent).MessageRequest);
+                {
+                    if (!((WSRT_Put)Parent).PutRequest.IsResourceTransfer)
+                        resources[Key(((WSRT_Put)Parent).ResourceDescriptor)] = Body(((WSRT_Put)Parent).MessageRequest);
+                }
                 else if (Parent is WSRT_Delete)
                     resources.Remove(Key(((WSRT_Delete)Parent).ResourceDescriptor));
                 else
